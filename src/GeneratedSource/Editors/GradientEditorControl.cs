@@ -4,6 +4,7 @@ using System.Linq;
 using Eto.Forms;
 using Eto.Drawing;
 using PigmentsCore.Domains.Colors;
+using MathF = System.Math;
 
 public class GradientEditorControl : Panel
 {
