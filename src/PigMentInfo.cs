@@ -39,6 +39,9 @@ namespace PigMent
                     // Initialize ShortCutHandler
                     ShortCutHandler.Initialize();
 
+                    // Initialize auto colorization of added groups
+                    AutoColorSystem.Initialize();
+
                     // Clean up when library unloads
                     AppDomain.CurrentDomain.ProcessExit += OnApplicationExit;
                     AppDomain.CurrentDomain.DomainUnload += OnDomainUnload;
@@ -119,6 +122,7 @@ namespace PigMent
             try
             {
                 // Cleanup in reverse order
+                AutoColorSystem.Cleanup();
                 GroupContextMenuHandler.Cleanup();
                 MenuIntegration.Cleanup();
             }

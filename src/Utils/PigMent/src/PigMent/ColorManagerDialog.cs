@@ -6,6 +6,8 @@ using System.Linq;
 using Eto.Drawing;
 using Eto.Forms;
 using System.Runtime.InteropServices;
+using PigMent.Ui;
+using PigmentsCore.Domains.Colors;
 
 namespace PigMent
 {
