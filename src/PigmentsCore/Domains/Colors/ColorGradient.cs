@@ -16,7 +16,7 @@ namespace PigmentsCore.Domains.Colors
         public string Name { get; set; }
 
         /// <summary>
-        /// True: colors blend smoothly between stops; false: each stop's color holds until the next stop.
+        /// True: colors blend smoothly between stops; false: stepped, each stop's color fills the span nearest to it.
         /// </summary>
         public bool LinearInterpolation { get; set; } = true;
 
@@ -120,8 +120,9 @@ namespace PigmentsCore.Domains.Colors
                 }
                 else
                 {
-                    FindNeighbours(t, out var lo, out _);
-                    color = Colors[lo];
+                    // Stepped: each stop's color fills the part of the rectangle nearest to it.
+                    FindNeighbours(t, out var lo, out var hi);
+                    color = t - GradientParams[lo] <= GradientParams[hi] - t ? Colors[lo] : Colors[hi];
                 }
                 var brush = new Eto.Drawing.SolidBrush(color.ToEtoColor());
                 graphics.FillRectangle(brush, new Eto.Drawing.RectangleF(rect.Left + i * width, rect.Top, width, rect.Height));
