@@ -97,7 +97,11 @@ namespace Eto.Forms
                 if (!_filling) SelectionChanged?.Invoke(this, EventArgs.Empty);
             };
             grid.CellPainting += PaintCell;
-            grid.HandleCreated += (s, e) => grid.BeginInvoke(new Action(Unselect));
+            grid.HandleCreated += (s, e) =>
+            {
+                _filling = true;
+                grid.BeginInvoke(new Action(Unselect));
+            };
         }
 
         public Collection<GridColumn> Columns { get; }
