@@ -61,6 +61,19 @@ namespace PigMent.Tests
             Button(form, button).PerformClick();
         };
 
+        /// <summary>Answers a colour dialog: types red, green and blue into its boxes (after hue, sat, bri; a key press first, or Mono ignores the text), then presses OK.</summary>
+        public static Action<Form> Rgb(int r, int g, int b) => form =>
+        {
+            var boxes = All<TextBox>(form).Skip(3).ToList();
+            var values = new[] { r, g, b };
+            for (var i = 0; i < 3; i++)
+            {
+                typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(boxes[i], new object[] { new KeyPressEventArgs('0') });
+                boxes[i].Text = values[i].ToString();
+            }
+            Button(form, "OK").PerformClick();
+        };
+
         /// <summary>The WinForms control behind an Eto control.</summary>
         public static Control Win(Eto.Forms.Control control) => (Control)control.ControlObject;
 
