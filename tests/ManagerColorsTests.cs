@@ -13,29 +13,13 @@ namespace PigMent.Tests
     /// <summary>
     /// The Manager's Colors tab (job 11): the panel in a window, driven through its buttons, boxes, drop down and grids.
     /// </summary>
-    public class ManagerColorsTests : IDisposable
+    public class ManagerColorsTests : PanelTest
     {
-        private readonly string _folder = Ui.FreshConfig();
-        private readonly Form _form = new Form { ClientSize = new Size(700, 1000) };
-        private Control _view;
-
-        public void Dispose() => _form.Dispose();
 
         private static ColorStore Colors => ColorStore.Instance;
 
         /// <summary>Opens the tab as the Manager does, on the data saved so far.</summary>
-        private void Open()
-        {
-            _view = Ui.Win(new ColorsPanel());
-            _view.Dock = DockStyle.Fill;
-            _form.Controls.Add(_view);
-            _form.Show();
-            Application.DoEvents();
-        }
-
-        private void Click(string button) => Ui.Button(_view, button).PerformClick();
-
-        private List<string> Run(string button, params Action<Form>[] answers) => Ui.Run(() => Click(button), answers);
+        private void Open() => Open(new ColorsPanel());
 
         /// <summary>The text box showing that hint while empty.</summary>
         private TextBox Box(string hint) => Ui.All<TextBox>(_view).First(t => t.Controls.OfType<Label>().Any(l => l.Text == hint));

@@ -14,29 +14,13 @@ namespace PigMent.Tests
     /// <summary>
     /// The Manager's Gradient tab (job 12): the gradient editor, save, presets, libraries, import / export.
     /// </summary>
-    public class ManagerGradientTests : IDisposable
+    public class ManagerGradientTests : PanelTest
     {
-        private readonly string _folder = Ui.FreshConfig();
-        private readonly Form _form = new Form { ClientSize = new Size(700, 1000) };
-        private Control _view;
-
-        public void Dispose() => _form.Dispose();
 
         private static GradientStore Store => GradientStore.Instance;
 
         /// <summary>Opens the tab as the Manager does, on the data saved so far.</summary>
-        private void Open()
-        {
-            _view = Ui.Win(new GradientPanel());
-            _view.Dock = DockStyle.Fill;
-            _form.Controls.Add(_view);
-            _form.Show();
-            Application.DoEvents();
-        }
-
-        private void Click(string button) => Ui.Button(_view, button).PerformClick();
-
-        private List<string> Run(string button, params Action<Form>[] answers) => Ui.Run(() => Click(button), answers);
+        private void Open() => Open(new GradientPanel());
 
         private TextBox SaveName => Ui.All<TextBox>(_view).First(t => t.Controls.OfType<Label>().Any(l => l.Text == "Enter gradient name..."));
 

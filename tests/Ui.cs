@@ -133,4 +133,29 @@ namespace PigMent.Tests
             return color;
         }
     }
+
+    /// <summary>
+    /// A Manager tab in a window of its own, on an empty config folder.
+    /// </summary>
+    public abstract class PanelTest : IDisposable
+    {
+        protected readonly string _folder = Ui.FreshConfig();
+        protected readonly Form _form = new Form { ClientSize = new System.Drawing.Size(700, 1000) };
+        protected Control _view;
+
+        public void Dispose() => _form.Dispose();
+
+        protected void Open(Eto.Forms.Control panel)
+        {
+            _view = Ui.Win(panel);
+            _view.Dock = DockStyle.Fill;
+            _form.Controls.Add(_view);
+            _form.Show();
+            Application.DoEvents();
+        }
+
+        protected void Click(string button) => Ui.Button(_view, button).PerformClick();
+
+        protected List<string> Run(string button, params Action<Form>[] answers) => Ui.Run(() => Click(button), answers);
+    }
 }
