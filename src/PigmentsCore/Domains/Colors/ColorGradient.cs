@@ -124,7 +124,7 @@ namespace PigmentsCore.Domains.Colors
                     FindNeighbours(t, out var lo, out var hi);
                     color = t - GradientParams[lo] <= GradientParams[hi] - t ? Colors[lo] : Colors[hi];
                 }
-                var brush = new Eto.Drawing.SolidBrush(color.ToEtoColor());
+                using var brush = new Eto.Drawing.SolidBrush(color.ToEtoColor());
                 graphics.FillRectangle(brush, new Eto.Drawing.RectangleF(rect.Left + i * width, rect.Top, width, rect.Height));
             }
         }
