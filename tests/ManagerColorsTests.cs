@@ -15,7 +15,6 @@ namespace PigMent.Tests
     /// </summary>
     public class ManagerColorsTests : PanelTest
     {
-
         private static ColorStore Colors => ColorStore.Instance;
 
         /// <summary>Opens the tab as the Manager does, on the data saved so far.</summary>

@@ -16,7 +16,6 @@ namespace PigMent.Tests
     /// </summary>
     public class ManagerGradientTests : PanelTest
     {
-
         private static GradientStore Store => GradientStore.Instance;
 
         /// <summary>Opens the tab as the Manager does, on the data saved so far.</summary>
