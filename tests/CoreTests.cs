@@ -107,6 +107,9 @@ namespace PigMent.Tests
             Assert.Equal(new[] { 0, 0.25, 1 }, gradient.GradientParams);
             var mid = gradient.GetInterpolatedColor(0.625);
             Assert.Equal((100, 50, 0), (mid.R, mid.G, mid.B));
+            gradient.LinearInterpolation = false;
+            var eased = gradient.GetInterpolatedColor(0.4375);
+            Assert.Equal((31, 84, 0), (eased.R, eased.G, eased.B));
 
             gradient.ReverseGradient();
             Assert.Equal(new[] { 0, 0.75, 1 }, gradient.GradientParams);

@@ -120,6 +120,13 @@ namespace PigMent.Tests
             Ui.All<Button>(_view).Where(b => b.Text == "✕").ElementAt(1).PerformClick();
             Assert.Equal(new[] { 0d, 100 }, Positions);
             Assert.Equal(new[] { Color.FromArgb(54, 209, 220), Color.FromArgb(255, 92, 92) }, Swatches);
+
+            Raise(Preview, "OnMouseDown", At(X(0.5), Bar));
+            Raise(Preview, "OnMouseDown", At(X(0.5), Handles));
+            Raise(Preview, "OnMouseUp", At(X(0.5), Handles));
+            Raise(Preview, "OnKeyDown", new KeyEventArgs(Keys.Delete));
+            Save("Two");
+            Assert.Equal(new[] { 0d, 1 }, Store.GetAllGradients()["Two"].GradientParams);
         }
 
         [Fact]

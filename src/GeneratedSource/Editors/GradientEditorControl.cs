@@ -82,6 +82,7 @@ public class GradientEditorControl : Panel
         _previewControl = new GradientPreviewControl();
         _previewControl.HandleMoved += OnHandleMoved;
         _previewControl.HandleSelected += OnHandleSelected;
+        _previewControl.HandleRemoved += (s, e) => OnDeleteStop(_stopControls[e.Index], e);
         _previewControl.GradientClicked += OnGradientClicked;
 
         return new GroupBox
@@ -349,6 +350,7 @@ public class GradientPreviewControl : Eto.Forms.Drawable
 
     public event EventHandler<HandleMovedEventArgs> HandleMoved;
     public event EventHandler<HandleSelectedEventArgs> HandleSelected;
+    public event EventHandler<HandleSelectedEventArgs> HandleRemoved;
     public event EventHandler<GradientClickedEventArgs> GradientClicked;
     public event EventHandler HandleReleased; // 拖拽结束后上抛给父控件
 
@@ -629,7 +631,7 @@ public class GradientPreviewControl : Eto.Forms.Drawable
     private void RemoveSelectedHandle()
     {
         if (_selectedHandle <= 0 || _selectedHandle >= _handles.Count - 1) return;
-        HandleSelected?.Invoke(this, new HandleSelectedEventArgs(_selectedHandle));
+        HandleRemoved?.Invoke(this, new HandleSelectedEventArgs(_selectedHandle));
         _selectedHandle = -1;
         Invalidate();
     }

@@ -16,7 +16,7 @@ namespace PigmentsCore.Domains.Colors
         public string Name { get; set; }
 
         /// <summary>
-        /// True: colors blend smoothly between stops; false: stepped, each stop's color fills the span nearest to it.
+        /// True: colors blend linearly between stops; false: they blend smoothly (eased), as in a Grasshopper gradient that is not Linear.
         /// </summary>
         public bool LinearInterpolation { get; set; } = true;
 
@@ -80,13 +80,17 @@ namespace PigmentsCore.Domains.Colors
         }
 
         /// <summary>
-        /// The color at position t, blended linearly between the neighbouring stops.
+        /// The color at position t, blended between the neighbouring stops as LinearInterpolation says.
         /// </summary>
         public ColorData GetInterpolatedColor(double t)
         {
             FindNeighbours(t, out var lo, out var hi);
             var span = GradientParams[hi] - GradientParams[lo];
             var f = span > 0 ? (t - GradientParams[lo]) / span : 0;
+            if (!LinearInterpolation)
+            {
+                f = f * f * (3 - 2 * f);
+            }
             ColorData a = Colors[lo], b = Colors[hi];
             return new ColorData
             {
@@ -98,7 +102,7 @@ namespace PigmentsCore.Domains.Colors
         }
 
         /// <summary>
-        /// Paints the gradient from left to right across the rectangle, smooth or stepped as
+        /// Paints the gradient from left to right across the rectangle, linear or smooth as
         /// LinearInterpolation says.
         /// </summary>
         public void FillEtoMultiStopGradient(Eto.Drawing.Graphics graphics, Eto.Drawing.RectangleF rect)
@@ -112,18 +116,7 @@ namespace PigmentsCore.Domains.Colors
             var width = rect.Width / strips;
             for (int i = 0; i < strips; i++)
             {
-                var t = (i + 0.5) / strips;
-                ColorData color;
-                if (LinearInterpolation)
-                {
-                    color = GetInterpolatedColor(t);
-                }
-                else
-                {
-                    // Stepped: each stop's color fills the part of the rectangle nearest to it.
-                    FindNeighbours(t, out var lo, out var hi);
-                    color = t - GradientParams[lo] <= GradientParams[hi] - t ? Colors[lo] : Colors[hi];
-                }
+                var color = GetInterpolatedColor((i + 0.5) / strips);
                 using var brush = new Eto.Drawing.SolidBrush(color.ToEtoColor());
                 graphics.FillRectangle(brush, new Eto.Drawing.RectangleF(rect.Left + i * width, rect.Top, width, rect.Height));
             }
