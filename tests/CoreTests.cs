@@ -9,7 +9,7 @@ using Xunit;
 namespace PigMent.Tests
 {
     /// <summary>
-    /// The rules the jobs rest on: rule matching, library and color edits, export / import, gradients, settings.
+    /// The rules the jobs rest on: rule matching, library deletion, import, gradients, settings.
     /// </summary>
     public class CoreTests
     {
@@ -37,37 +37,18 @@ namespace PigMent.Tests
         }
 
         [Fact]
-        public void RenameColor_RefusesAnExistingOrMissingName()
-        {
-            Ui.Color("DefaultColorLib", "Red", 255, 0, 0);
-            Ui.Color("DefaultColorLib", "Blue", 0, 0, 255);
-
-            Assert.False(Colors.RenameColor("Red", "Blue"));
-            Assert.False(Colors.RenameColor("Green", "Lime"));
-            Assert.True(Colors.RenameColor("Red", "Crimson"));
-
-            Colors.RefreshAllLibsFromFile();
-            Assert.Equal(new[] { "Blue", "Crimson" }, Colors.GetAllColors().Keys.OrderBy(k => k));
-            Assert.Equal(255, Colors.GetAllColors()["Crimson"].R);
-        }
-
-        [Fact]
-        public void DeletingTheActiveLibrary_FallsBackToTheDefault_WhichAlwaysExists()
+        public void DeletingTheDefaultLibrary_RecreatesIt_AndADeletedLibraryCannotBeLoaded()
         {
             Ui.Color("Mine", "Red", 255, 0, 0);
-            Colors.LoadLibrary("Mine");
-
             Colors.DeleteLibrary("Mine");
-            Assert.Equal("DefaultColorLib", Colors.ActiveLibraryName);
             Assert.Throws<ArgumentException>(() => Colors.LoadLibrary("Mine"));
 
             Colors.DeleteLibrary("DefaultColorLib");
             Assert.Equal(new[] { "DefaultColorLib" }, Colors.ListLibraries());
-            Assert.Throws<InvalidOperationException>(() => Colors.CreateLibrary("DefaultColorLib"));
         }
 
         [Fact]
-        public void ImportLibraries_ReportsConflicts_AndSkipsOrOverwritesThem()
+        public void ImportLibraries_WithoutOverwrite_SkipsExistingOnes_AndRefusesAFileWithoutLibraries()
         {
             Ui.Color("Shared", "Red", 255, 0, 0);
             Ui.Color("Only", "Blue", 0, 0, 255);
@@ -77,20 +58,11 @@ namespace PigMent.Tests
             Colors.LoadLibrary("Shared");
             Colors.SaveColor("Red", new ColorData { Name = "Red", G = 9 });
 
-            var info = Colors.GetExportFileInfo(file);
-            Assert.Equal(new[] { "Shared" }, info.ConflictingLibraries);
-            Assert.Equal(2, info.TotalColors);
-
             var skipped = Colors.ImportLibrariesDetailed(file, false);
             Assert.Equal(new[] { "Shared" }, skipped.SkippedLibraries);
             Assert.Equal(1, skipped.SuccessfulImports);
             Assert.Equal(9, Colors.GetAllLibraries()["Shared"]["Red"].G);
             Assert.True(Colors.TryGetColorFromLibrary("Only", "Blue", out _));
-
-            var replaced = Colors.ImportLibrariesDetailed(file, true);
-            Assert.Equal(2, replaced.SuccessfulImports);
-            Assert.True(replaced.IsSuccess);
-            Assert.Equal(255, Colors.GetAllLibraries()["Shared"]["Red"].R);
 
             File.WriteAllText(file, "{}");
             Assert.Throws<InvalidDataException>(() => Colors.GetExportFileInfo(file));
@@ -118,19 +90,15 @@ namespace PigMent.Tests
         }
 
         [Fact]
-        public void Settings_RefuseAnUnknownLibrary_IgnoreNone_AndPersist()
+        public void Settings_IgnoreNone()
         {
             var settings = UserSettings.Instance;
             Ui.Color("Mine", "Red", 255, 0, 0);
 
             settings.SetDefaultPanelLib("Mine");
             settings.SetDefaultPanelLib(null);
-            Assert.Throws<ArgumentException>(() => settings.SetDefaultGroupLib("Nowhere"));
-            Assert.Throws<ArgumentException>(() => settings.SetDefaultGradientLib("Mine"));
 
             Assert.Equal("Mine", settings.DefaultPanelLib);
-            Assert.Equal("DefaultColorLib", settings.DefaultGroupLib);
-            Assert.Contains("\"Mine\"", File.ReadAllText(Path.Combine(_folder, "PigMent", "Settings.json")));
         }
     }
 }

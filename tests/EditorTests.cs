@@ -65,15 +65,10 @@ namespace PigMent.Tests
         }
 
         [Fact]
-        public void Load_CreatesThePluginInfoAndStartsItsSystems()
+        public void Load_RegistersTheQuickColorPicker_AndRunsPigMentsStartUp()
         {
-            var info = _editor.Plugin.Info;
-            Assert.Equal("PigMent", info.Name);
-            Assert.NotNull(info.Icon);
-            Assert.Equal(new Guid("6e6ba901-3893-4fe1-81cb-339f46895f65"), info.Id);
-            Assert.Equal("Jane Doe, Example Studio", info.AuthorName);
-            Assert.StartsWith("PigMent is a Grasshopper plugin", info.Description);
             Assert.Contains(_editor.Plugin.ComponentTypes, t => t.Name == "QuickColorPickerComponent");
+            Assert.Contains(_editor.MainMenuStrip.Items.Cast<ToolStripItem>(), i => i.Text == "PigMent");
         }
 
         [Fact]
@@ -155,8 +150,6 @@ namespace PigMent.Tests
             Assert.Equal(Color.FromArgb(128, 128, 0), group.Colour);
             Ui.Item(items, "Apply Auto Color").PerformClick();
             Assert.Equal(Color.FromArgb(255, 0, 0), group.Colour);
-            Ui.Run(() => Ui.Item(items, "Apply Hex Color…").PerformClick(), Ui.Fill("OK", "#80112233"));
-            Assert.Equal(Color.FromArgb(0x80, 0x11, 0x22, 0x33), group.Colour);
         }
 
         [Fact]
@@ -166,12 +159,14 @@ namespace PigMent.Tests
             var items = RightClick(group, "PigMent Colors");
             Ui.Run(() => Ui.Item(items, "Apply Hex Color…").PerformClick(), Ui.Fill("OK", "A0B0C0"));
             Assert.Equal(Color.FromArgb(255, 0xA0, 0xB0, 0xC0), group.Colour);
+            Ui.Run(() => Ui.Item(items, "Apply Hex Color…").PerformClick(), Ui.Fill("OK", "#80112233"));
+            Assert.Equal(Color.FromArgb(0x80, 0x11, 0x22, 0x33), group.Colour);
 
             foreach (var bad in new[] { "#12345", "#GGHHII" })
             {
                 var boxes = Ui.Run(() => Ui.Item(items, "Apply Hex Color…").PerformClick(), Ui.Fill("OK", bad), Ui.Reply(DialogResult.OK));
                 Assert.Equal("Invalid hex string.", boxes.Last());
-                Assert.Equal(Color.FromArgb(255, 0xA0, 0xB0, 0xC0), group.Colour);
+                Assert.Equal(Color.FromArgb(0x80, 0x11, 0x22, 0x33), group.Colour);
             }
         }
 

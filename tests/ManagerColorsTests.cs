@@ -95,6 +95,7 @@ namespace PigMent.Tests
             Select(ColorGrid, "Blue");
             Run("Delete Selected", Ui.Reply(DialogResult.Yes));
             Assert.Equal(new[] { "Crimson" }, Names(ColorGrid));
+            Colors.RefreshAllLibsFromFile();
             Assert.Equal((255, 0, 0, 255), Of(Colors.GetAllColors()["Crimson"]));
         }
 

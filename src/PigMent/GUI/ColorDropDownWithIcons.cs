@@ -155,11 +155,6 @@ namespace PigMent.Ui
                 ResetToDefault();
         }
 
-        /// <summary>
-        /// Refreshes the colors from the current library (the older name of RefreshFromCurrentLibrary).
-        /// </summary>
-        public void RefreshColors() => RefreshFromCurrentLibrary();
-
         public void RefreshFromLibrary(string libraryName)
         {
             if (string.IsNullOrEmpty(libraryName))

@@ -282,13 +282,13 @@ namespace PigMent
             // Refresh the dropdown colors to match the grid
             if (_colorDropDown is ColorDropDownWithIcons dropDown)
             {
-                dropDown.RefreshColors();
+                dropDown.RefreshFromCurrentLibrary();
             }
 
             // Refresh the shortcut color dropdown as well
             if (_shortcutColorDropDown is ColorDropDownWithIcons shortcutDropDown)
             {
-                shortcutDropDown.RefreshColors();
+                shortcutDropDown.RefreshFromCurrentLibrary();
             }
         }
 
