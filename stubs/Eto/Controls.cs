@@ -184,7 +184,6 @@ namespace Eto.Forms
         [Obsolete("Use VerticalAlignment")]
         public VerticalAlign VerticalAlign
         {
-            get => VerticalAlign.Middle;
             set => VerticalAlignment = VerticalAlignment.Center;
         }
 

@@ -15,14 +15,10 @@ namespace Grasshopper.GUI
     {
         public GH_CanvasMouseEvent(GH_Viewport vp, MouseEventArgs e_args)
         {
-            ControlLocation = e_args.Location;
             CanvasLocation = vp.UnprojectPoint(e_args.Location);
-            Button = e_args.Button;
         }
 
-        public Point ControlLocation { get; }
         public PointF CanvasLocation { get; }
-        public MouseButtons Button { get; }
     }
 }
 
@@ -66,9 +62,9 @@ namespace Grasshopper.GUI.Gradient
 
 namespace Grasshopper.GUI.Canvas
 {
-    public enum GH_CanvasChannel { Groups, Wires, Objects, Overlay }
+    public enum GH_CanvasChannel { Wires, Objects }
 
-    public enum GH_ObjectResponse { Ignore, Capture, Release, Handled }
+    public enum GH_ObjectResponse { Ignore, Handled }
 
     /// <summary>The stand-in canvas neither pans nor zooms: canvas and control coordinates are the same.</summary>
     public class GH_Viewport

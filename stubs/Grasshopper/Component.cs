@@ -11,11 +11,7 @@ namespace Grasshopper.Kernel.Data
 {
     public class GH_Path
     {
-        public GH_Path(params int[] path) => Indices = path;
-
-        public int[] Indices { get; }
-
-        public override string ToString() => "{" + string.Join(";", Indices) + "}";
+        public GH_Path(params int[] path) { }
     }
 }
 
@@ -28,9 +24,7 @@ namespace Grasshopper.Kernel
 
     public interface IGH_Param
     {
-        string Name { get; }
         string NickName { get; }
-        GH_ParamAccess Access { get; }
 
         /// <summary>The stand-in keeps one list per parameter (the path is not used).</summary>
         IReadOnlyList<object> VolatileData { get; }
@@ -104,10 +98,10 @@ namespace Grasshopper.Kernel
             internal GH_OutputParamManager(GH_Component owner) => _owner = owner;
 
             public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(new Param(name, nickname, access));
+                Add(new Param(nickname));
 
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(new Param(name, nickname, access));
+                Add(new Param(nickname));
 
             private int Add(IGH_Param param)
             {
@@ -120,16 +114,9 @@ namespace Grasshopper.Kernel
         {
             private readonly List<object> _data = new List<object>();
 
-            public Param(string name, string nickname, GH_ParamAccess access)
-            {
-                Name = name;
-                NickName = nickname;
-                Access = access;
-            }
+            public Param(string nickname) => NickName = nickname;
 
-            public string Name { get; }
             public string NickName { get; }
-            public GH_ParamAccess Access { get; }
             public IReadOnlyList<object> VolatileData => _data;
 
             public bool AddVolatileData(GH_Path path, int index, object data)

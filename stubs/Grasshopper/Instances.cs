@@ -31,14 +31,12 @@ namespace Grasshopper.Plugin
     /// GH_AssemblyInfo (which runs the plug-in's start-up code) and collect its component types.</summary>
     public sealed class GH_AssemblyLoader
     {
-        private GH_AssemblyLoader(Assembly assembly, GH_AssemblyInfo info, IReadOnlyList<Type> componentTypes)
+        private GH_AssemblyLoader(GH_AssemblyInfo info, IReadOnlyList<Type> componentTypes)
         {
-            Assembly = assembly;
             Info = info;
             ComponentTypes = componentTypes;
         }
 
-        public Assembly Assembly { get; }
         public GH_AssemblyInfo Info { get; }
         public IReadOnlyList<Type> ComponentTypes { get; }
 
@@ -51,7 +49,7 @@ namespace Grasshopper.Plugin
                 .Where(t => !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null).ToList();
             var infoType = types.FirstOrDefault(t => typeof(GH_AssemblyInfo).IsAssignableFrom(t))
                 ?? throw new InvalidOperationException($"{path} holds no GH_AssemblyInfo.");
-            return new GH_AssemblyLoader(assembly, (GH_AssemblyInfo)Activator.CreateInstance(infoType),
+            return new GH_AssemblyLoader((GH_AssemblyInfo)Activator.CreateInstance(infoType),
                 types.Where(t => typeof(GH_Component).IsAssignableFrom(t)).ToList());
         }
 

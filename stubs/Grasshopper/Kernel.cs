@@ -12,11 +12,11 @@ using Grasshopper.Kernel.Special;
 namespace Grasshopper.Kernel
 {
     [Flags]
-    public enum GH_Exposure { hidden = -1, primary = 2, secondary = 4 }
+    public enum GH_Exposure { hidden = -1, primary = 2 }
 
-    public enum GH_ParamAccess { item, list, tree }
+    public enum GH_ParamAccess { item }
 
-    public enum GH_SolutionPhase { Blank, Collecting, Collected, Computing, Computed, Failed }
+    public enum GH_SolutionPhase { Blank, Computing, Computed }
 
     public abstract class GH_AssemblyInfo
     {
@@ -57,13 +57,11 @@ namespace Grasshopper.Kernel
 
     public class GH_DocObjectEventArgs : EventArgs
     {
-        public GH_DocObjectEventArgs(GH_Document document, IList<IGH_DocumentObject> objects)
+        public GH_DocObjectEventArgs(IList<IGH_DocumentObject> objects)
         {
-            Document = document;
             Objects = new ReadOnlyCollection<IGH_DocumentObject>(objects);
         }
 
-        public GH_Document Document { get; }
         public ReadOnlyCollection<IGH_DocumentObject> Objects { get; }
     }
 
@@ -93,7 +91,7 @@ namespace Grasshopper.Kernel
             if (docObject is GH_DocumentObject owned)
                 owned.m_document = this;
             docObject.Attributes.PerformLayout();
-            ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(this, new[] { docObject }));
+            ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(new[] { docObject }));
             return true;
         }
 
@@ -107,7 +105,6 @@ namespace Grasshopper.Kernel
     {
         string Name { get; }
         string NickName { get; set; }
-        string Description { get; }
         Guid InstanceGuid { get; }
         IGH_Attributes Attributes { get; set; }
         void CreateAttributes();
@@ -170,17 +167,11 @@ namespace Grasshopper.Kernel
         {
             Name = name;
             NickName = nickname;
-            Description = description;
-            Category = category;
-            SubCategory = subCategory;
             CreateAttributes();
         }
 
         public string Name { get; set; }
         public string NickName { get; set; }
-        public string Description { get; set; }
-        public string Category { get; set; }
-        public string SubCategory { get; set; }
         public Guid InstanceGuid { get; } = Guid.NewGuid();
 
         public IGH_Attributes Attributes

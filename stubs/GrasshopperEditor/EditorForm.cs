@@ -57,7 +57,6 @@ namespace GrasshopperEditor
             var swatch = new GH_ColourSwatch();
             var gradient = new GH_GradientControl();
             var picker = plugin.CreateComponent("Quick Color Picker");
-            picker.CreateAttributes();
             var objects = new (IGH_DocumentObject Obj, PointF At)[]
             {
                 (panel, new PointF(60, 70)), (swatch, new PointF(60, 170)), (gradient, new PointF(330, 70)), (picker, new PointF(600, 70))
