@@ -159,7 +159,6 @@ namespace Eto.Forms
 
     public enum WrapMode { Word }
 
-    [Obsolete("Use VerticalAlignment")]
     public enum VerticalAlign { Middle }
 
     public class Label : TextControl
@@ -181,7 +180,6 @@ namespace Eto.Forms
             set { _vertical = value; Align(); }
         }
 
-        [Obsolete("Use VerticalAlignment")]
         public VerticalAlign VerticalAlign
         {
             set => VerticalAlignment = VerticalAlignment.Center;

@@ -144,7 +144,6 @@ namespace Eto.Forms
         internal string Pattern => Name + "|" + string.Join(";", Extensions.Select(e => e.StartsWith("*") ? e : e.StartsWith(".") ? "*" + e : "*." + e));
     }
 
-    [Obsolete("Use FileFilter")]
     public class FileDialogFilter : FileFilter
     {
         public FileDialogFilter(string name, params string[] extensions) : base(name, extensions) { }
