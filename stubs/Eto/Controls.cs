@@ -37,62 +37,91 @@ namespace Eto.Forms
 
     public class Control : Widget
     {
-        static SWF.ToolTip tips;
+        private static SWF.ToolTip _toolTips;
         internal static bool Arranging;
-        internal readonly SWF.Control C;
-        internal int W = -1, H = -1;
-        Cursor _cursor;
+        internal readonly SWF.Control Native;
+        internal int FixedWidth = -1;
+        internal int FixedHeight = -1;
+        private Cursor _cursor;
 
-        internal Control(SWF.Control c) : base(c)
+        internal Control(SWF.Control native) : base(native)
         {
-            C = c;
-            c.MouseDown += (s, e) => OnMouseDown(new MouseEventArgs(e.Location));
-            c.MouseMove += (s, e) => OnMouseMove(new MouseEventArgs(e.Location));
-            c.MouseUp += (s, e) => OnMouseUp(new MouseEventArgs(e.Location));
-            c.MouseEnter += (s, e) => MouseEnter?.Invoke(this, new MouseEventArgs(c.PointToClient(SWF.Control.MousePosition)));
-            c.MouseLeave += (s, e) => MouseLeave?.Invoke(this, new MouseEventArgs(c.PointToClient(SWF.Control.MousePosition)));
-            c.SizeChanged += (s, e) => OnSizeChanged(EventArgs.Empty);
-            c.KeyDown += (s, e) =>
+            Native = native;
+            native.MouseDown += (s, e) => OnMouseDown(new MouseEventArgs(e.Location));
+            native.MouseMove += (s, e) => OnMouseMove(new MouseEventArgs(e.Location));
+            native.MouseUp += (s, e) => OnMouseUp(new MouseEventArgs(e.Location));
+            native.MouseEnter += (s, e) => MouseEnter?.Invoke(this, new MouseEventArgs(native.PointToClient(SWF.Control.MousePosition)));
+            native.MouseLeave += (s, e) => MouseLeave?.Invoke(this, new MouseEventArgs(native.PointToClient(SWF.Control.MousePosition)));
+            native.SizeChanged += (s, e) => OnSizeChanged(EventArgs.Empty);
+            native.KeyDown += (s, e) =>
             {
-                var k = e.KeyCode;
-                var args = new KeyEventArgs(k == SWF.Keys.Left ? Keys.Left : k == SWF.Keys.Right ? Keys.Right
-                    : k == SWF.Keys.Delete ? Keys.Delete : k == SWF.Keys.Back ? Keys.Backspace : Keys.None);
+                var key = e.KeyCode;
+                var args = new KeyEventArgs(key == SWF.Keys.Left ? Keys.Left : key == SWF.Keys.Right ? Keys.Right
+                    : key == SWF.Keys.Delete ? Keys.Delete : key == SWF.Keys.Back ? Keys.Backspace : Keys.None);
                 KeyDown?.Invoke(this, args);
                 e.Handled |= args.Handled;
             };
-            c.HandleCreated += (s, e) => OnLoad(EventArgs.Empty);
+            native.HandleCreated += (s, e) => OnLoad(EventArgs.Empty);
         }
 
         public Container Parent { get; internal set; }
 
         public int Width
         {
-            get => C.Width;
-            set { W = value; if (value >= 0) C.Width = value; }
+            get => Native.Width;
+            set
+            {
+                FixedWidth = value;
+                if (value >= 0) Native.Width = value;
+            }
         }
 
         public int Height
         {
-            get => C.Height;
-            set { H = value; if (value >= 0) C.Height = value; }
+            get => Native.Height;
+            set
+            {
+                FixedHeight = value;
+                if (value >= 0) Native.Height = value;
+            }
         }
 
         public Size Size
         {
-            get => new Size(C.Width, C.Height);
-            set { Width = value.Width; Height = value.Height; }
+            get => new Size(Native.Width, Native.Height);
+            set
+            {
+                Width = value.Width;
+                Height = value.Height;
+            }
         }
 
-        public Color BackgroundColor { get => Color.From(C.BackColor); set => C.BackColor = value.ToSD(); }
+        public Color BackgroundColor
+        {
+            get => Color.From(Native.BackColor);
+            set => Native.BackColor = value.ToSD();
+        }
 
-        public string ToolTip { get => tips?.GetToolTip(C); set => (tips ??= new SWF.ToolTip()).SetToolTip(C, value); }
+        public string ToolTip
+        {
+            get => _toolTips?.GetToolTip(Native);
+            set => (_toolTips ??= new SWF.ToolTip()).SetToolTip(Native, value);
+        }
 
-        public bool Enabled { get => C.Enabled; set => C.Enabled = value; }
+        public bool Enabled
+        {
+            get => Native.Enabled;
+            set => Native.Enabled = value;
+        }
 
         public Cursor Cursor
         {
             get => _cursor;
-            set { _cursor = value; C.Cursor = value?.Native ?? SWF.Cursors.Default; }
+            set
+            {
+                _cursor = value;
+                Native.Cursor = value?.Native ?? SWF.Cursors.Default;
+            }
         }
 
         public event EventHandler<MouseEventArgs> MouseDown;
@@ -100,16 +129,16 @@ namespace Eto.Forms
         public event EventHandler<MouseEventArgs> MouseLeave;
         public event EventHandler<KeyEventArgs> KeyDown;
 
-        public void Invalidate() => C.Invalidate();
+        public void Invalidate() => Native.Invalidate();
 
-        public void Focus() => C.Focus();
+        public void Focus() => Native.Focus();
 
         /// <summary>Lays out again the window this control is in (once it is on screen).</summary>
         public void UpdateLayout()
         {
             var root = this;
             while (root.Parent != null) root = root.Parent;
-            if (root.C.IsHandleCreated) (root as Container)?.Arrange();
+            if (root.Native.IsHandleCreated) (root as Container)?.Arrange();
         }
 
         protected virtual void OnLoad(EventArgs e) { }
@@ -125,33 +154,41 @@ namespace Eto.Forms
         /// <summary>Preferred size: the size set by the caller where given (-1 = auto), else the natural one.</summary>
         internal SD.Size Measure()
         {
-            var n = W >= 0 && H >= 0 ? SD.Size.Empty : Natural();
-            return new SD.Size(W >= 0 ? W : n.Width, H >= 0 ? H : n.Height);
+            var natural = FixedWidth >= 0 && FixedHeight >= 0 ? SD.Size.Empty : Natural();
+            return new SD.Size(FixedWidth >= 0 ? FixedWidth : natural.Width, FixedHeight >= 0 ? FixedHeight : natural.Height);
         }
 
-        internal virtual SD.Size Natural() => C.GetPreferredSize(SD.Size.Empty);
+        internal virtual SD.Size Natural() => Native.GetPreferredSize(SD.Size.Empty);
 
-        internal SD.Size TextSize(int dw, int dh)
+        internal SD.Size TextSize(int extraWidth, int extraHeight)
         {
-            var s = SWF.TextRenderer.MeasureText(C.Text ?? "", C.Font);
-            return new SD.Size(s.Width + dw, Math.Max(s.Height, C.Font.Height) + dh);
+            var text = SWF.TextRenderer.MeasureText(Native.Text ?? "", Native.Font);
+            return new SD.Size(text.Width + extraWidth, Math.Max(text.Height, Native.Font.Height) + extraHeight);
         }
 
-        internal int LineHeight => C.Font.Height + 8;
+        internal int LineHeight => Native.Font.Height + 8;
     }
 
     public abstract class TextControl : Control
     {
-        Font _font;
+        private Font _font;
 
-        internal TextControl(SWF.Control c) : base(c) { }
+        internal TextControl(SWF.Control native) : base(native) { }
 
-        public string Text { get => C.Text; set => C.Text = value; }
+        public string Text
+        {
+            get => Native.Text;
+            set => Native.Text = value;
+        }
 
         public Font Font
         {
             get => _font;
-            set { _font = value; if (value != null) C.Font = value.Native; }
+            set
+            {
+                _font = value;
+                if (value != null) Native.Font = value.Native;
+            }
         }
     }
 
@@ -163,21 +200,29 @@ namespace Eto.Forms
 
     public class Label : TextControl
     {
-        TextAlignment _text;
-        VerticalAlignment _vertical;
+        private TextAlignment _textAlignment;
+        private VerticalAlignment _verticalAlignment;
 
         public Label() : base(new SWF.Label { AutoSize = false, UseMnemonic = false }) { }
 
         public TextAlignment TextAlignment
         {
-            get => _text;
-            set { _text = value; Align(); }
+            get => _textAlignment;
+            set
+            {
+                _textAlignment = value;
+                Align();
+            }
         }
 
         public VerticalAlignment VerticalAlignment
         {
-            get => _vertical;
-            set { _vertical = value; Align(); }
+            get => _verticalAlignment;
+            set
+            {
+                _verticalAlignment = value;
+                Align();
+            }
         }
 
         public VerticalAlign VerticalAlign
@@ -188,10 +233,10 @@ namespace Eto.Forms
         /// <summary>Labels wrap at words when narrower than their text (what Windows Forms labels do).</summary>
         public WrapMode Wrap { get; set; }
 
-        void Align()
+        private void Align()
         {
-            var middle = _vertical == VerticalAlignment.Center;
-            ((SWF.Label)C).TextAlign = _text == TextAlignment.Center
+            var middle = _verticalAlignment == VerticalAlignment.Center;
+            ((SWF.Label)Native).TextAlign = _textAlignment == TextAlignment.Center
                 ? (middle ? SD.ContentAlignment.MiddleCenter : SD.ContentAlignment.TopCenter)
                 : (middle ? SD.ContentAlignment.MiddleLeft : SD.ContentAlignment.TopLeft);
         }
@@ -201,14 +246,14 @@ namespace Eto.Forms
 
     public class Button : TextControl
     {
-        public Button() : base(new SWF.Button()) => C.Click += (s, e) => Click?.Invoke(this, EventArgs.Empty);
+        public Button() : base(new SWF.Button()) => Native.Click += (s, e) => Click?.Invoke(this, EventArgs.Empty);
 
         public event EventHandler<EventArgs> Click;
 
         internal override SD.Size Natural()
         {
-            var s = TextSize(20, 10);
-            return new SD.Size(Math.Max(80, s.Width), Math.Max(26, s.Height));
+            var size = TextSize(20, 10);
+            return new SD.Size(Math.Max(80, size.Width), Math.Max(26, size.Height));
         }
     }
 
@@ -216,9 +261,13 @@ namespace Eto.Forms
     {
         public CheckBox() : base(new SWF.CheckBox()) => Box.CheckedChanged += (s, e) => CheckedChanged?.Invoke(this, EventArgs.Empty);
 
-        SWF.CheckBox Box => (SWF.CheckBox)C;
+        private SWF.CheckBox Box => (SWF.CheckBox)Native;
 
-        public bool? Checked { get => Box.Checked; set => Box.Checked = value ?? false; }
+        public bool? Checked
+        {
+            get => Box.Checked;
+            set => Box.Checked = value ?? false;
+        }
 
         public event EventHandler<EventArgs> CheckedChanged;
 
@@ -227,18 +276,18 @@ namespace Eto.Forms
 
     public class TextBox : TextControl
     {
-        readonly SWF.Label _placeholder = new SWF.Label
+        private readonly SWF.Label _placeholder = new SWF.Label
         {
             AutoSize = true, UseMnemonic = false, Location = new SD.Point(1, 1), ForeColor = SD.SystemColors.GrayText, BackColor = SD.Color.Transparent
         };
 
         public TextBox() : base(new SWF.TextBox())
         {
-            C.Controls.Add(_placeholder);
-            _placeholder.Click += (s, e) => C.Focus();
-            C.TextChanged += (s, e) => ShowPlaceholder();
-            C.GotFocus += (s, e) => ShowPlaceholder();
-            C.LostFocus += (s, e) => ShowPlaceholder();
+            Native.Controls.Add(_placeholder);
+            _placeholder.Click += (s, e) => Native.Focus();
+            Native.TextChanged += (s, e) => ShowPlaceholder();
+            Native.GotFocus += (s, e) => ShowPlaceholder();
+            Native.LostFocus += (s, e) => ShowPlaceholder();
             ShowPlaceholder();
         }
 
@@ -246,10 +295,14 @@ namespace Eto.Forms
         public string PlaceholderText
         {
             get => _placeholder.Text;
-            set { _placeholder.Text = value; ShowPlaceholder(); }
+            set
+            {
+                _placeholder.Text = value;
+                ShowPlaceholder();
+            }
         }
 
-        void ShowPlaceholder() => _placeholder.Visible = C.Text.Length == 0 && !C.Focused && !string.IsNullOrEmpty(_placeholder.Text);
+        private void ShowPlaceholder() => _placeholder.Visible = Native.Text.Length == 0 && !Native.Focused && !string.IsNullOrEmpty(_placeholder.Text);
 
         internal override SD.Size Natural() => new SD.Size(150, LineHeight);
     }
@@ -261,17 +314,37 @@ namespace Eto.Forms
             Box.ValueChanged += (s, e) => ValueChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        SWF.NumericUpDown Box => (SWF.NumericUpDown)C;
+        private SWF.NumericUpDown Box => (SWF.NumericUpDown)Native;
 
-        public double MinValue { get => (double)Box.Minimum; set => Box.Minimum = (decimal)value; }
+        public double MinValue
+        {
+            get => (double)Box.Minimum;
+            set => Box.Minimum = (decimal)value;
+        }
 
-        public double MaxValue { get => (double)Box.Maximum; set => Box.Maximum = (decimal)value; }
+        public double MaxValue
+        {
+            get => (double)Box.Maximum;
+            set => Box.Maximum = (decimal)value;
+        }
 
-        public double Value { get => (double)Box.Value; set => Box.Value = Math.Max(Box.Minimum, Math.Min(Box.Maximum, (decimal)value)); }
+        public double Value
+        {
+            get => (double)Box.Value;
+            set => Box.Value = Math.Max(Box.Minimum, Math.Min(Box.Maximum, (decimal)value));
+        }
 
-        public int DecimalPlaces { get => Box.DecimalPlaces; set => Box.DecimalPlaces = value; }
+        public int DecimalPlaces
+        {
+            get => Box.DecimalPlaces;
+            set => Box.DecimalPlaces = value;
+        }
 
-        public double Increment { get => (double)Box.Increment; set => Box.Increment = (decimal)value; }
+        public double Increment
+        {
+            get => (double)Box.Increment;
+            set => Box.Increment = (decimal)value;
+        }
 
         public event EventHandler<EventArgs> ValueChanged;
 
@@ -281,18 +354,18 @@ namespace Eto.Forms
     /// <summary>A swatch button; a click opens the Windows Forms colour chooser (the alpha is kept).</summary>
     public class ColorPicker : Control
     {
-        Color _value = Colors.Black;
+        private Color _value = Colors.Black;
 
         public ColorPicker() : base(new SWF.Button { FlatStyle = SWF.FlatStyle.Flat })
         {
-            C.BackColor = SD.Color.Black;
-            C.Click += (s, e) =>
+            Native.BackColor = SD.Color.Black;
+            Native.Click += (s, e) =>
             {
                 using var dialog = new SWF.ColorDialog { Color = SD.Color.FromArgb(255, _value.ToSD()), FullOpen = true };
-                if (dialog.ShowDialog(C.FindForm()) == SWF.DialogResult.OK)
+                if (dialog.ShowDialog(Native.FindForm()) == SWF.DialogResult.OK)
                 {
-                    var c = dialog.Color;
-                    Value = new Color(c.R / 255f, c.G / 255f, c.B / 255f, _value.A);
+                    var chosen = dialog.Color;
+                    Value = new Color(chosen.R / 255f, chosen.G / 255f, chosen.B / 255f, _value.A);
                 }
             };
         }
@@ -306,7 +379,7 @@ namespace Eto.Forms
             {
                 var changed = !value.Equals(_value);
                 _value = value;
-                C.BackColor = SD.Color.FromArgb(255, value.ToSD());
+                Native.BackColor = SD.Color.FromArgb(255, value.ToSD());
                 if (changed) ValueChanged?.Invoke(this, EventArgs.Empty);
             }
         }
@@ -320,14 +393,18 @@ namespace Eto.Forms
     {
         public Drawable()
         {
-            C.Paint += (s, e) =>
+            Native.Paint += (s, e) =>
             {
-                var r = e.ClipRectangle;
-                OnPaint(new PaintEventArgs(new Graphics(e.Graphics), new RectangleF(r.X, r.Y, r.Width, r.Height)));
+                var clip = e.ClipRectangle;
+                OnPaint(new PaintEventArgs(new Graphics(e.Graphics), new RectangleF(clip.X, clip.Y, clip.Width, clip.Height)));
             };
         }
 
-        public bool CanFocus { get => ((Host)C).Focusable; set => ((Host)C).Focusable = value; }
+        public bool CanFocus
+        {
+            get => ((Host)Native).Focusable;
+            set => ((Host)Native).Focusable = value;
+        }
 
         protected virtual void OnPaint(PaintEventArgs e) { }
     }
@@ -340,11 +417,15 @@ namespace Eto.Forms
 
     public class ListItem : IListItem
     {
-        string _key;
+        private string _key;
 
         public string Text { get; set; }
 
-        public string Key { get => _key ?? Text; set => _key = value; }
+        public string Key
+        {
+            get => _key ?? Text;
+            set => _key = value;
+        }
 
         public object Tag { get; set; }
 
@@ -354,7 +435,7 @@ namespace Eto.Forms
     /// <summary>The items of a list control; they are also the items of the Windows Forms list.</summary>
     public class ListItemCollection : Collection<IListItem>
     {
-        readonly IList _list;
+        private readonly IList _list;
 
         internal ListItemCollection(IList list) => _list = list;
 
@@ -383,9 +464,9 @@ namespace Eto.Forms
 
     public abstract class ListControl : Control
     {
-        readonly IList _list;
+        private readonly IList _list;
 
-        internal ListControl(SWF.ListControl c, IList list) : base(c)
+        internal ListControl(SWF.ListControl native, IList list) : base(native)
         {
             _list = list;
             Items = new ListItemCollection(list);
@@ -397,10 +478,19 @@ namespace Eto.Forms
         public IEnumerable<object> DataStore
         {
             get => _list.Cast<object>().ToList();
-            set { Items.Forget(); _list.Clear(); foreach (var o in value ?? Enumerable.Empty<object>()) _list.Add(o); }
+            set
+            {
+                Items.Forget();
+                _list.Clear();
+                foreach (var item in value ?? Enumerable.Empty<object>()) _list.Add(item);
+            }
         }
 
-        public int SelectedIndex { get => ((SWF.ListControl)C).SelectedIndex; set => ((SWF.ListControl)C).SelectedIndex = value; }
+        public int SelectedIndex
+        {
+            get => ((SWF.ListControl)Native).SelectedIndex;
+            set => ((SWF.ListControl)Native).SelectedIndex = value;
+        }
 
         public object SelectedValue
         {
@@ -411,16 +501,16 @@ namespace Eto.Forms
         public string SelectedKey
         {
             get => KeyOf(SelectedValue);
-            set => SelectedIndex = value == null ? -1 : _list.Cast<object>().ToList().FindIndex(o => KeyOf(o) == value);
+            set => SelectedIndex = value == null ? -1 : _list.Cast<object>().ToList().FindIndex(item => KeyOf(item) == value);
         }
 
         public event EventHandler<EventArgs> SelectedIndexChanged;
 
-        static string KeyOf(object o) => o is IListItem item ? item.Key : o?.ToString();
+        private static string KeyOf(object item) => item is IListItem listItem ? listItem.Key : item?.ToString();
 
         internal void OnSelectedIndexChanged() => SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
 
-        internal int WidestItem => _list.Cast<object>().Select(o => SWF.TextRenderer.MeasureText(o?.ToString() ?? "", C.Font).Width).DefaultIfEmpty(0).Max();
+        internal int WidestItem => _list.Cast<object>().Select(item => SWF.TextRenderer.MeasureText(item?.ToString() ?? "", Native.Font).Width).DefaultIfEmpty(0).Max();
     }
 
     public class DropDown : ListControl
@@ -429,9 +519,9 @@ namespace Eto.Forms
 
         internal DropDown(SWF.ComboBoxStyle style) : this(new SWF.ComboBox { DropDownStyle = style }) { }
 
-        DropDown(SWF.ComboBox c) : base(c, c.Items) => c.SelectedIndexChanged += (s, e) => OnSelectedIndexChanged();
+        private DropDown(SWF.ComboBox comboBox) : base(comboBox, comboBox.Items) => comboBox.SelectedIndexChanged += (s, e) => OnSelectedIndexChanged();
 
-        internal override SD.Size Natural() => new SD.Size(Math.Max(100, WidestItem + 30), ((SWF.ComboBox)C).PreferredHeight);
+        internal override SD.Size Natural() => new SD.Size(Math.Max(100, WidestItem + 30), ((SWF.ComboBox)Native).PreferredHeight);
     }
 
     /// <summary>An editable drop down.</summary>
@@ -444,7 +534,7 @@ namespace Eto.Forms
     {
         public ListBox() : this(new SWF.ListBox { IntegralHeight = false }) { }
 
-        ListBox(SWF.ListBox c) : base(c, c.Items) => c.SelectedIndexChanged += (s, e) => OnSelectedIndexChanged();
+        private ListBox(SWF.ListBox listBox) : base(listBox, listBox.Items) => listBox.SelectedIndexChanged += (s, e) => OnSelectedIndexChanged();
 
         internal override SD.Size Natural() => new SD.Size(Math.Max(150, WidestItem + 10), 100);
     }
@@ -455,9 +545,17 @@ namespace Eto.Forms
 
         internal SWF.ToolStripMenuItem Native => (SWF.ToolStripMenuItem)ControlObject;
 
-        public string Text { get => Native.Text; set => Native.Text = value; }
+        public string Text
+        {
+            get => Native.Text;
+            set => Native.Text = value;
+        }
 
-        public bool Enabled { get => Native.Enabled; set => Native.Enabled = value; }
+        public bool Enabled
+        {
+            get => Native.Enabled;
+            set => Native.Enabled = value;
+        }
 
         public event EventHandler<EventArgs> Click;
     }
@@ -469,11 +567,11 @@ namespace Eto.Forms
 
     public class ContextMenu : Widget
     {
-        readonly SWF.ContextMenuStrip _menu;
+        private readonly SWF.ContextMenuStrip _menu;
 
         public ContextMenu() : this(new SWF.ContextMenuStrip()) { }
 
-        ContextMenu(SWF.ContextMenuStrip menu) : base(menu)
+        private ContextMenu(SWF.ContextMenuStrip menu) : base(menu)
         {
             _menu = menu;
             Items = Notify.Of<MenuItem>(() =>
@@ -488,8 +586,8 @@ namespace Eto.Forms
         /// <summary>Opens the menu below the control; the menu also becomes that control's ContextMenuStrip.</summary>
         public void Show(Control relativeTo)
         {
-            relativeTo.C.ContextMenuStrip = _menu;
-            _menu.Show(relativeTo.C, new SD.Point(0, relativeTo.C.Height));
+            relativeTo.Native.ContextMenuStrip = _menu;
+            _menu.Show(relativeTo.Native, new SD.Point(0, relativeTo.Native.Height));
         }
     }
 

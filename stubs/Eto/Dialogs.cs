@@ -22,21 +22,33 @@ namespace Eto.Forms
     /// <summary>A modal window (a Windows Forms Form).</summary>
     public abstract class Dialog : Panel
     {
-        bool _sized;
+        private bool _sized;
 
         internal Dialog() : base(new SWF.Form { ShowInTaskbar = false, MinimizeBox = false }) => Form.Load += (s, e) => Arrange();
 
-        SWF.Form Form => (SWF.Form)C;
+        private SWF.Form Form => (SWF.Form)Native;
 
-        public string Title { get => Form.Text; set => Form.Text = value; }
+        public string Title
+        {
+            get => Form.Text;
+            set => Form.Text = value;
+        }
 
         public bool Resizable
         {
             get => Form.FormBorderStyle == SWF.FormBorderStyle.Sizable;
-            set { Form.FormBorderStyle = value ? SWF.FormBorderStyle.Sizable : SWF.FormBorderStyle.FixedDialog; Form.MaximizeBox = value; }
+            set
+            {
+                Form.FormBorderStyle = value ? SWF.FormBorderStyle.Sizable : SWF.FormBorderStyle.FixedDialog;
+                Form.MaximizeBox = value;
+            }
         }
 
-        public bool Topmost { get => Form.TopMost; set => Form.TopMost = value; }
+        public bool Topmost
+        {
+            get => Form.TopMost;
+            set => Form.TopMost = value;
+        }
 
         /// <summary>Accepted; the dialog is always a window of its own.</summary>
         public DialogDisplayMode DisplayMode { get; set; }
@@ -44,7 +56,11 @@ namespace Eto.Forms
         public Size ClientSize
         {
             get => new Size(Form.ClientSize.Width, Form.ClientSize.Height);
-            set { Form.ClientSize = new SD.Size(value.Width, value.Height); _sized = true; }
+            set
+            {
+                Form.ClientSize = new SD.Size(value.Width, value.Height);
+                _sized = true;
+            }
         }
 
         public Size MinimumSize
@@ -58,9 +74,9 @@ namespace Eto.Forms
             if (!_sized)
             {
                 var natural = Spec().Measure();
-                Form.ClientSize = new SD.Size(W >= 0 ? W - Form.Width + Form.ClientSize.Width : natural.Width, natural.Height);
+                Form.ClientSize = new SD.Size(FixedWidth >= 0 ? FixedWidth - Form.Width + Form.ClientSize.Width : natural.Width, natural.Height);
             }
-            var ownerForm = owner?.C.FindForm();
+            var ownerForm = owner?.Native.FindForm();
             Form.StartPosition = ownerForm != null ? SWF.FormStartPosition.CenterParent : SWF.FormStartPosition.CenterScreen;
             Form.ShowDialog(ownerForm);
         }
@@ -73,7 +89,7 @@ namespace Eto.Forms
 
     public class Dialog<T> : Dialog
     {
-        T _result;
+        private T _result;
 
         /// <summary>Ends ShowModal, which then returns the result.</summary>
         public void Close(T result)
@@ -93,13 +109,17 @@ namespace Eto.Forms
 
     public class Screen
     {
-        Screen() { }
+        private Screen() { }
 
         public static Screen PrimaryScreen => new Screen();
 
         public RectangleF WorkingArea
         {
-            get { var r = SWF.Screen.PrimaryScreen.WorkingArea; return new RectangleF(r.X, r.Y, r.Width, r.Height); }
+            get
+            {
+                var area = SWF.Screen.PrimaryScreen.WorkingArea;
+                return new RectangleF(area.X, area.Y, area.Width, area.Height);
+            }
         }
     }
 
@@ -116,18 +136,18 @@ namespace Eto.Forms
         public static DialogResult Show(Control parent, string text, string caption, MessageBoxButtons buttons, MessageBoxType type,
             MessageBoxDefaultButton defaultButton = MessageBoxDefaultButton.Default) => Show(parent, text, caption, (MessageBoxButtons?)buttons, type);
 
-        static DialogResult Show(Control parent, string text, string caption, MessageBoxButtons? buttons, MessageBoxType type)
+        private static DialogResult Show(Control parent, string text, string caption, MessageBoxButtons? buttons, MessageBoxType type)
         {
             var icon = type == MessageBoxType.Error ? SWF.MessageBoxIcon.Error
                 : type == MessageBoxType.Warning ? SWF.MessageBoxIcon.Warning
                 : type == MessageBoxType.Question ? SWF.MessageBoxIcon.Question : SWF.MessageBoxIcon.Information;
-            var owner = parent?.C.FindForm();
+            var owner = parent?.Native.FindForm();
             return Result(SWF.MessageBox.Show(owner, text, caption ?? "", buttons == null ? SWF.MessageBoxButtons.OK : SWF.MessageBoxButtons.YesNo, icon));
         }
 
-        internal static DialogResult Result(SWF.DialogResult r)
-            => r == SWF.DialogResult.Yes ? DialogResult.Yes : r == SWF.DialogResult.No ? DialogResult.No
-            : r == SWF.DialogResult.OK ? DialogResult.Ok : r == SWF.DialogResult.Cancel ? DialogResult.Cancel : DialogResult.None;
+        internal static DialogResult Result(SWF.DialogResult result)
+            => result == SWF.DialogResult.Yes ? DialogResult.Yes : result == SWF.DialogResult.No ? DialogResult.No
+            : result == SWF.DialogResult.OK ? DialogResult.Ok : result == SWF.DialogResult.Cancel ? DialogResult.Cancel : DialogResult.None;
     }
 
     public class FileFilter
@@ -141,7 +161,7 @@ namespace Eto.Forms
             Extensions = extensions;
         }
 
-        internal string Pattern => Name + "|" + string.Join(";", Extensions.Select(e => e.StartsWith("*") ? e : e.StartsWith(".") ? "*" + e : "*." + e));
+        internal string Pattern => Name + "|" + string.Join(";", Extensions.Select(extension => extension.StartsWith("*") ? extension : extension.StartsWith(".") ? "*" + extension : "*." + extension));
     }
 
     public class FileDialogFilter : FileFilter
@@ -153,18 +173,26 @@ namespace Eto.Forms
     {
         internal FileDialog(SWF.FileDialog dialog) : base(dialog) { }
 
-        SWF.FileDialog Native => (SWF.FileDialog)ControlObject;
+        private SWF.FileDialog Native => (SWF.FileDialog)ControlObject;
 
-        public string Title { get => Native.Title; set => Native.Title = value; }
+        public string Title
+        {
+            get => Native.Title;
+            set => Native.Title = value;
+        }
 
-        public string FileName { get => Native.FileName; set => Native.FileName = value; }
+        public string FileName
+        {
+            get => Native.FileName;
+            set => Native.FileName = value;
+        }
 
         public Collection<FileFilter> Filters { get; } = new Collection<FileFilter>();
 
         public DialogResult ShowDialog(Control parent)
         {
-            Native.Filter = string.Join("|", Filters.Select(f => f.Pattern));
-            return MessageBox.Result(Native.ShowDialog(parent?.C.FindForm()));
+            Native.Filter = string.Join("|", Filters.Select(filter => filter.Pattern));
+            return MessageBox.Result(Native.ShowDialog(parent?.Native.FindForm()));
         }
     }
 

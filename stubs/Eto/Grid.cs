@@ -18,7 +18,7 @@ namespace Eto.Forms
 
     public class IndirectBinding<T> : IIndirectBinding<T>
     {
-        readonly Func<object, T> _get;
+        private readonly Func<object, T> _get;
 
         internal IndirectBinding(Func<object, T> get) => _get = get;
 
@@ -31,7 +31,7 @@ namespace Eto.Forms
         public static IndirectBinding<TValue> Property<T, TValue>(Expression<Func<T, TValue>> propertyExpression)
         {
             var get = propertyExpression.Compile();
-            return new IndirectBinding<TValue>(o => o is T item ? get(item) : default);
+            return new IndirectBinding<TValue>(dataItem => dataItem is T item ? get(item) : default);
         }
     }
 
@@ -76,10 +76,10 @@ namespace Eto.Forms
 
     public class GridView<T> : Control where T : class
     {
-        readonly SWF.DataGridView _grid;
-        readonly List<GridColumn> _columns = new();
-        List<T> _data = new();
-        bool _filling;
+        private readonly SWF.DataGridView _grid;
+        private readonly List<GridColumn> _columns = new();
+        private List<T> _data = new();
+        private bool _filling;
 
         public GridView() : this(new SWF.DataGridView
         {
@@ -88,7 +88,7 @@ namespace Eto.Forms
             BackgroundColor = SD.SystemColors.Window, CellBorderStyle = SWF.DataGridViewCellBorderStyle.None
         }) { }
 
-        GridView(SWF.DataGridView grid) : base(grid)
+        private GridView(SWF.DataGridView grid) : base(grid)
         {
             _grid = grid;
             Columns = Notify.Of<GridColumn>(Rebuild);
@@ -109,21 +109,37 @@ namespace Eto.Forms
         public IEnumerable<T> DataStore
         {
             get => _data;
-            set { _data = value?.ToList() ?? new List<T>(); Fill(); }
+            set
+            {
+                _data = value?.ToList() ?? new List<T>();
+                Fill();
+            }
         }
 
         public T SelectedItem => SelectedItems.FirstOrDefault();
 
-        public IEnumerable<T> SelectedItems => _grid.SelectedRows.Cast<SWF.DataGridViewRow>().OrderBy(r => r.Index).Select(r => r.Tag as T).ToList();
+        public IEnumerable<T> SelectedItems => _grid.SelectedRows.Cast<SWF.DataGridViewRow>().OrderBy(row => row.Index).Select(row => row.Tag as T).ToList();
 
-        public bool ShowHeader { get => _grid.ColumnHeadersVisible; set => _grid.ColumnHeadersVisible = value; }
+        public bool ShowHeader
+        {
+            get => _grid.ColumnHeadersVisible;
+            set => _grid.ColumnHeadersVisible = value;
+        }
 
-        public bool AllowMultipleSelection { get => _grid.MultiSelect; set => _grid.MultiSelect = value; }
+        public bool AllowMultipleSelection
+        {
+            get => _grid.MultiSelect;
+            set => _grid.MultiSelect = value;
+        }
 
         public int RowHeight
         {
             get => _grid.RowTemplate.Height;
-            set { _grid.RowTemplate.Height = value; foreach (SWF.DataGridViewRow row in _grid.Rows) row.Height = value; }
+            set
+            {
+                _grid.RowTemplate.Height = value;
+                foreach (SWF.DataGridViewRow row in _grid.Rows) row.Height = value;
+            }
         }
 
         public GridLines GridLines
@@ -134,19 +150,19 @@ namespace Eto.Forms
 
         public event EventHandler<EventArgs> SelectionChanged;
 
-        void Rebuild()
+        private void Rebuild()
         {
             _columns.Clear();
             _columns.AddRange(Columns);
             _grid.Columns.Clear();
-            foreach (var c in _columns)
+            foreach (var gridColumn in _columns)
             {
                 var column = new SWF.DataGridViewTextBoxColumn
                 {
-                    HeaderText = c.HeaderText, SortMode = SWF.DataGridViewColumnSortMode.NotSortable,
-                    Resizable = c.Resizable ? SWF.DataGridViewTriState.True : SWF.DataGridViewTriState.False
+                    HeaderText = gridColumn.HeaderText, SortMode = SWF.DataGridViewColumnSortMode.NotSortable,
+                    Resizable = gridColumn.Resizable ? SWF.DataGridViewTriState.True : SWF.DataGridViewTriState.False
                 };
-                if (c.Width >= 0) column.Width = c.Width;
+                if (gridColumn.Width >= 0) column.Width = gridColumn.Width;
                 else column.AutoSizeMode = SWF.DataGridViewAutoSizeColumnMode.Fill;
                 _grid.Columns.Add(column);
             }
@@ -154,7 +170,7 @@ namespace Eto.Forms
         }
 
         /// <summary>One row per item (the row's Tag); nothing is selected afterwards.</summary>
-        void Fill()
+        private void Fill()
         {
             var hadSelection = _grid.SelectedRows.Count > 0;
             _filling = true;
@@ -164,7 +180,7 @@ namespace Eto.Forms
                 if (_grid.Columns.Count == 0) return;
                 foreach (var item in _data)
                 {
-                    var values = _columns.Select(c => (object)(c.DataCell as TextBoxCell)?.Binding?.GetValue(item)).ToArray();
+                    var values = _columns.Select(column => (object)(column.DataCell as TextBoxCell)?.Binding?.GetValue(item)).ToArray();
                     var row = _grid.Rows[_grid.Rows.Add(values)];
                     row.Tag = item;
                     row.Height = RowHeight;
@@ -177,7 +193,7 @@ namespace Eto.Forms
             if (hadSelection) SelectionChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        void Unselect()
+        private void Unselect()
         {
             _filling = true;
             _grid.ClearSelection();
@@ -185,22 +201,22 @@ namespace Eto.Forms
             _filling = false;
         }
 
-        void PaintCell(object sender, SWF.DataGridViewCellPaintingEventArgs e)
+        private void PaintCell(object sender, SWF.DataGridViewCellPaintingEventArgs e)
         {
             if (e.RowIndex < 0 || e.ColumnIndex < 0 || e.ColumnIndex >= _columns.Count || !(_columns[e.ColumnIndex].DataCell is DrawableCell cell)) return;
             e.PaintBackground(e.ClipBounds, true);
-            var b = e.CellBounds;
+            var bounds = e.CellBounds;
             var state = e.Graphics.Save();
-            e.Graphics.IntersectClip(b);
-            e.Graphics.TranslateTransform(b.X, b.Y);
-            cell.OnPaint(new DrawableCellPaintEventArgs(new Graphics(e.Graphics), new RectangleF(0, 0, b.Width, b.Height), _grid.Rows[e.RowIndex].Tag));
+            e.Graphics.IntersectClip(bounds);
+            e.Graphics.TranslateTransform(bounds.X, bounds.Y);
+            cell.OnPaint(new DrawableCellPaintEventArgs(new Graphics(e.Graphics), new RectangleF(0, 0, bounds.Width, bounds.Height), _grid.Rows[e.RowIndex].Tag));
             e.Graphics.Restore(state);
             e.Handled = true;
         }
 
         internal override SD.Size Natural()
         {
-            var width = _columns.Sum(c => c.Width >= 0 ? c.Width : 100);
+            var width = _columns.Sum(column => column.Width >= 0 ? column.Width : 100);
             var header = ShowHeader ? 24 : 0;
             return new SD.Size(Math.Max(200, width), header + Math.Max(3, Math.Min(8, _data.Count)) * RowHeight + 4);
         }

@@ -42,7 +42,11 @@ namespace Eto.Forms
         public bool Focusable
         {
             get => GetStyle(SWF.ControlStyles.Selectable);
-            set { SetStyle(SWF.ControlStyles.Selectable, value); TabStop = value; }
+            set
+            {
+                SetStyle(SWF.ControlStyles.Selectable, value);
+                TabStop = value;
+            }
         }
 
         protected override bool IsInputKey(SWF.Keys keyData) => Focusable || base.IsInputKey(keyData);
@@ -51,10 +55,11 @@ namespace Eto.Forms
     /// <summary>Rows and columns of controls; scaled rows and columns share the space left over.</summary>
     internal sealed class GridSpec
     {
-        readonly List<(int Row, int Col, Control Control, HorizontalAlignment H, VerticalAlignment V)> _cells = new();
-        internal readonly bool[] XScale, YScale;
-        readonly SD.Size _spacing;
-        readonly Padding _padding;
+        private readonly List<(int Row, int Col, Control Control, HorizontalAlignment Horizontal, VerticalAlignment Vertical)> _cells = new();
+        internal readonly bool[] XScale;
+        internal readonly bool[] YScale;
+        private readonly SD.Size _spacing;
+        private readonly Padding _padding;
 
         public GridSpec(int columns, int rows, int spacingX, int spacingY, Padding padding)
         {
@@ -64,40 +69,40 @@ namespace Eto.Forms
             _padding = padding;
         }
 
-        public void Add(int row, int col, Control control, HorizontalAlignment h = HorizontalAlignment.Stretch, VerticalAlignment v = VerticalAlignment.Stretch)
-            => _cells.Add((row, col, control, h, v));
+        public void Add(int row, int col, Control control, HorizontalAlignment horizontal = HorizontalAlignment.Stretch, VerticalAlignment vertical = VerticalAlignment.Stretch)
+            => _cells.Add((row, col, control, horizontal, vertical));
 
-        SD.Size[] Sizes(out int[] widths, out int[] heights)
+        private SD.Size[] Sizes(out int[] widths, out int[] heights)
         {
             widths = new int[XScale.Length];
             heights = new int[YScale.Length];
             var sizes = new SD.Size[_cells.Count];
             for (int i = 0; i < _cells.Count; i++)
             {
-                var c = _cells[i];
-                sizes[i] = c.Control?.Measure() ?? SD.Size.Empty;
-                widths[c.Col] = Math.Max(widths[c.Col], sizes[i].Width);
-                heights[c.Row] = Math.Max(heights[c.Row], sizes[i].Height);
+                var cell = _cells[i];
+                sizes[i] = cell.Control?.Measure() ?? SD.Size.Empty;
+                widths[cell.Col] = Math.Max(widths[cell.Col], sizes[i].Width);
+                heights[cell.Row] = Math.Max(heights[cell.Row], sizes[i].Height);
             }
             return sizes;
         }
 
-        static int Total(int[] lengths, int spacing) => lengths.Sum() + spacing * Math.Max(0, lengths.Length - 1);
+        private static int Total(int[] lengths, int spacing) => lengths.Sum() + spacing * Math.Max(0, lengths.Length - 1);
 
-        static void Spread(int[] lengths, bool[] scale, int extra)
+        private static void Spread(int[] lengths, bool[] scale, int extra)
         {
-            var n = scale.Count(s => s);
-            for (int i = 0, k = 0; i < lengths.Length && n > 0; i++)
+            var scaled = scale.Count(isScaled => isScaled);
+            for (int i = 0, shared = 0; i < lengths.Length && scaled > 0; i++)
             {
                 if (scale[i])
                 {
-                    var share = ++k == n ? extra - extra / n * (n - 1) : extra / n;
+                    var share = ++shared == scaled ? extra - extra / scaled * (scaled - 1) : extra / scaled;
                     lengths[i] = Math.Max(0, lengths[i] + share);
                 }
             }
         }
 
-        static int[] Starts(int[] lengths, int start, int spacing)
+        private static int[] Starts(int[] lengths, int start, int spacing)
         {
             var starts = new int[lengths.Length];
             for (int i = 0; i < lengths.Length; i++)
@@ -110,64 +115,65 @@ namespace Eto.Forms
 
         public SD.Size Measure()
         {
-            Sizes(out var w, out var h);
-            return new SD.Size(Total(w, _spacing.Width) + _padding.Horizontal, Total(h, _spacing.Height) + _padding.Vertical);
+            Sizes(out var widths, out var heights);
+            return new SD.Size(Total(widths, _spacing.Width) + _padding.Horizontal, Total(heights, _spacing.Height) + _padding.Vertical);
         }
 
         public void Arrange(SD.Rectangle area)
         {
-            var sizes = Sizes(out var w, out var h);
-            Spread(w, XScale, area.Width - _padding.Horizontal - Total(w, _spacing.Width));
-            Spread(h, YScale, area.Height - _padding.Vertical - Total(h, _spacing.Height));
-            var xs = Starts(w, area.X + _padding.Left, _spacing.Width);
-            var ys = Starts(h, area.Y + _padding.Top, _spacing.Height);
+            var sizes = Sizes(out var widths, out var heights);
+            Spread(widths, XScale, area.Width - _padding.Horizontal - Total(widths, _spacing.Width));
+            Spread(heights, YScale, area.Height - _padding.Vertical - Total(heights, _spacing.Height));
+            var columnStarts = Starts(widths, area.X + _padding.Left, _spacing.Width);
+            var rowStarts = Starts(heights, area.Y + _padding.Top, _spacing.Height);
             for (int i = 0; i < _cells.Count; i++)
             {
-                var c = _cells[i];
-                if (c.Control == null) continue;
-                int cw = w[c.Col], ch = h[c.Row];
-                int width = c.H == HorizontalAlignment.Stretch ? cw : Math.Min(cw, sizes[i].Width);
-                int height = c.V == VerticalAlignment.Stretch ? ch : Math.Min(ch, sizes[i].Height);
-                int x = xs[c.Col] + (c.H == HorizontalAlignment.Right ? cw - width : 0);
-                int y = ys[c.Row] + (c.V == VerticalAlignment.Center ? (ch - height) / 2 : 0);
-                c.Control.C.SetBounds(x, y, width, height);
-                (c.Control as Container)?.Arrange();
+                var cell = _cells[i];
+                if (cell.Control == null) continue;
+                int cellWidth = widths[cell.Col];
+                int cellHeight = heights[cell.Row];
+                int width = cell.Horizontal == HorizontalAlignment.Stretch ? cellWidth : Math.Min(cellWidth, sizes[i].Width);
+                int height = cell.Vertical == VerticalAlignment.Stretch ? cellHeight : Math.Min(cellHeight, sizes[i].Height);
+                int left = columnStarts[cell.Col] + (cell.Horizontal == HorizontalAlignment.Right ? cellWidth - width : 0);
+                int top = rowStarts[cell.Row] + (cell.Vertical == VerticalAlignment.Center ? (cellHeight - height) / 2 : 0);
+                cell.Control.Native.SetBounds(left, top, width, height);
+                (cell.Control as Container)?.Arrange();
             }
         }
     }
 
     public abstract class Container : Control
     {
-        List<Control> _children = new();
+        private List<Control> _children = new();
 
-        internal Container(SWF.Control c) : base(c)
+        internal Container(SWF.Control native) : base(native)
         {
-            c.Layout += (s, e) =>
+            native.Layout += (s, e) =>
             {
-                if (!Arranging && c.IsHandleCreated) Arrange();
+                if (!Arranging && native.IsHandleCreated) Arrange();
             };
         }
 
         internal abstract IEnumerable<Control> Children { get; }
 
         /// <summary>The area inside the control's own frame.</summary>
-        internal virtual SD.Rectangle Inner => C.ClientRectangle;
+        internal virtual SD.Rectangle Inner => Native.ClientRectangle;
 
         internal virtual GridSpec Spec() => null;
 
         /// <summary>Makes the Windows Forms children match the Eto children.</summary>
         internal void Sync()
         {
-            var now = Children.Where(c => c != null).Distinct().ToList();
-            foreach (var gone in _children.Except(now).Where(c => c.Parent == this))
+            var now = Children.Where(child => child != null).Distinct().ToList();
+            foreach (var gone in _children.Except(now).Where(child => child.Parent == this))
             {
                 gone.Parent = null;
-                C.Controls.Remove(gone.C);
+                Native.Controls.Remove(gone.Native);
             }
             foreach (var added in now.Except(_children))
             {
                 added.Parent = this;
-                C.Controls.Add(added.C);
+                Native.Controls.Add(added.Native);
             }
             _children = now;
             UpdateLayout();
@@ -175,9 +181,9 @@ namespace Eto.Forms
 
         internal override SD.Size Natural()
         {
-            var s = Spec().Measure();
+            var content = Spec().Measure();
             var inner = Inner;
-            return new SD.Size(s.Width + C.Width - inner.Width, s.Height + C.Height - inner.Height);
+            return new SD.Size(content.Width + Native.Width - inner.Width, content.Height + Native.Height - inner.Height);
         }
 
         /// <summary>Places the children and, through them, the whole tree below.</summary>
@@ -200,16 +206,20 @@ namespace Eto.Forms
 
     public class Panel : Container
     {
-        Control _content;
+        private Control _content;
 
         public Panel() : this(new Host()) { }
 
-        internal Panel(SWF.Control c) : base(c) { }
+        internal Panel(SWF.Control native) : base(native) { }
 
         public Control Content
         {
             get => _content;
-            set { _content = value; Sync(); }
+            set
+            {
+                _content = value;
+                Sync();
+            }
         }
 
         public Padding Padding { get; set; }
@@ -218,10 +228,10 @@ namespace Eto.Forms
 
         internal override GridSpec Spec()
         {
-            var g = new GridSpec(1, 1, 0, 0, Padding);
-            g.Add(0, 0, _content);
-            g.XScale[0] = g.YScale[0] = true;
-            return g;
+            var spec = new GridSpec(1, 1, 0, 0, Padding);
+            spec.Add(0, 0, _content);
+            spec.XScale[0] = spec.YScale[0] = true;
+            return spec;
         }
     }
 
@@ -229,9 +239,13 @@ namespace Eto.Forms
     {
         public GroupBox() : base(new SWF.GroupBox()) { }
 
-        public string Text { get => C.Text; set => C.Text = value; }
+        public string Text
+        {
+            get => Native.Text;
+            set => Native.Text = value;
+        }
 
-        internal override SD.Rectangle Inner => C.DisplayRectangle;
+        internal override SD.Rectangle Inner => Native.DisplayRectangle;
     }
 
     public class Scrollable : Panel
@@ -240,25 +254,26 @@ namespace Eto.Forms
 
         public BorderType Border
         {
-            get => ((Host)C).BorderStyle == SWF.BorderStyle.FixedSingle ? BorderType.Line : BorderType.None;
-            set => ((Host)C).BorderStyle = value == BorderType.Line ? SWF.BorderStyle.FixedSingle : SWF.BorderStyle.None;
+            get => ((Host)Native).BorderStyle == SWF.BorderStyle.FixedSingle ? BorderType.Line : BorderType.None;
+            set => ((Host)Native).BorderStyle = value == BorderType.Line ? SWF.BorderStyle.FixedSingle : SWF.BorderStyle.None;
         }
 
         /// <summary>The content gets at least the visible area, more makes it scroll.</summary>
         internal override void ArrangeChildren()
         {
-            var host = (Host)C;
+            var host = (Host)Native;
             if (Content == null) return;
-            var m = Content.Measure();
+            var wanted = Content.Measure();
             var frame = host.BorderStyle == SWF.BorderStyle.None ? 0 : 2;
-            int w = host.Width - frame - Padding.Horizontal, h = host.Height - frame - Padding.Vertical;
-            if (m.Height > h) w -= SWF.SystemInformation.VerticalScrollBarWidth;
-            if (m.Width > w) h -= SWF.SystemInformation.HorizontalScrollBarHeight;
-            w = Math.Max(m.Width, w);
-            h = Math.Max(m.Height, h);
-            host.AutoScrollMinSize = new SD.Size(w + Padding.Horizontal, h + Padding.Vertical);
+            int width = host.Width - frame - Padding.Horizontal;
+            int height = host.Height - frame - Padding.Vertical;
+            if (wanted.Height > height) width -= SWF.SystemInformation.VerticalScrollBarWidth;
+            if (wanted.Width > width) height -= SWF.SystemInformation.HorizontalScrollBarHeight;
+            width = Math.Max(wanted.Width, width);
+            height = Math.Max(wanted.Height, height);
+            host.AutoScrollMinSize = new SD.Size(width + Padding.Horizontal, height + Padding.Vertical);
             var at = host.AutoScrollPosition;
-            Content.C.SetBounds(at.X + Padding.Left, at.Y + Padding.Top, w, h);
+            Content.Native.SetBounds(at.X + Padding.Left, at.Y + Padding.Top, width, height);
             (Content as Container)?.Arrange();
         }
     }
@@ -293,29 +308,29 @@ namespace Eto.Forms
         public VerticalAlignment VerticalContentAlignment { get; set; }
         public Collection<StackLayoutItem> Items { get; }
 
-        internal override IEnumerable<Control> Children => Items.Select(i => i?.Control);
+        internal override IEnumerable<Control> Children => Items.Select(item => item?.Control);
 
         internal override GridSpec Spec()
         {
             var vertical = Orientation == Orientation.Vertical;
-            int n = Items.Count;
-            var g = vertical ? new GridSpec(1, n, 0, Spacing, Padding) : new GridSpec(n, 1, Spacing, 0, Padding);
-            for (int i = 0; i < n; i++)
+            int count = Items.Count;
+            var spec = vertical ? new GridSpec(1, count, 0, Spacing, Padding) : new GridSpec(count, 1, Spacing, 0, Padding);
+            for (int i = 0; i < count; i++)
             {
                 var item = Items[i];
                 if (vertical)
                 {
-                    g.Add(i, 0, item.Control, item.Alignment ?? HorizontalContentAlignment);
-                    g.YScale[i] = item.Expand;
+                    spec.Add(i, 0, item.Control, item.Alignment ?? HorizontalContentAlignment);
+                    spec.YScale[i] = item.Expand;
                 }
                 else
                 {
-                    g.Add(0, i, item.Control, HorizontalAlignment.Stretch, VerticalContentAlignment);
-                    g.XScale[i] = item.Expand;
+                    spec.Add(0, i, item.Control, HorizontalAlignment.Stretch, VerticalContentAlignment);
+                    spec.XScale[i] = item.Expand;
                 }
             }
-            if (n > 0) (vertical ? g.XScale : g.YScale)[0] = true;
-            return g;
+            if (count > 0) (vertical ? spec.XScale : spec.YScale)[0] = true;
+            return spec;
         }
     }
 
@@ -365,42 +380,46 @@ namespace Eto.Forms
         public Padding Padding { get; set; }
         public Collection<TableRow> Rows { get; }
 
-        internal override IEnumerable<Control> Children => Rows.SelectMany(r => r.Cells).Select(c => c?.Control);
+        internal override IEnumerable<Control> Children => Rows.SelectMany(row => row.Cells).Select(cell => cell?.Control);
 
         internal override GridSpec Spec()
         {
-            var columns = Rows.Select(r => r.Cells.Count).DefaultIfEmpty(0).Max();
-            var g = new GridSpec(columns, Rows.Count, Spacing.Width, Spacing.Height, Padding);
-            for (int r = 0; r < Rows.Count; r++)
+            var columns = Rows.Select(row => row.Cells.Count).DefaultIfEmpty(0).Max();
+            var spec = new GridSpec(columns, Rows.Count, Spacing.Width, Spacing.Height, Padding);
+            for (int row = 0; row < Rows.Count; row++)
             {
-                var cells = Rows[r].Cells;
-                for (int c = 0; c < cells.Count; c++)
+                var cells = Rows[row].Cells;
+                for (int column = 0; column < cells.Count; column++)
                 {
-                    g.Add(r, c, cells[c]?.Control);
-                    g.XScale[c] |= cells[c]?.ScaleWidth == true;
+                    spec.Add(row, column, cells[column]?.Control);
+                    spec.XScale[column] |= cells[column]?.ScaleWidth == true;
                 }
-                g.YScale[r] = Rows[r].ScaleHeight;
+                spec.YScale[row] = Rows[row].ScaleHeight;
             }
-            if (columns > 0 && !g.XScale.Contains(true)) g.XScale[columns - 1] = true;
-            if (Rows.Count > 0 && !g.YScale.Contains(true)) g.YScale[Rows.Count - 1] = true;
-            return g;
+            if (columns > 0 && !spec.XScale.Contains(true)) spec.XScale[columns - 1] = true;
+            if (Rows.Count > 0 && !spec.YScale.Contains(true)) spec.YScale[Rows.Count - 1] = true;
+            return spec;
         }
     }
 
     /// <summary>Builds nested tables: vertical sections take a row per control, horizontal rows a column per control.</summary>
     public class DynamicLayout : Panel
     {
-        sealed class Section
+        private sealed class Section
         {
-            public readonly List<List<(object Item, bool? X, bool? Y)>> Rows = new();
+            public readonly List<List<(object Item, bool? XScale, bool? YScale)>> Rows = new();
         }
 
-        readonly Section _root = new();
-        readonly Stack<(Section Section, List<(object, bool?, bool?)> Row)> _open = new();
+        private readonly Section _root = new();
+        private readonly Stack<(Section Section, List<(object, bool?, bool?)> Row)> _open = new();
 
         public DynamicLayout() => _open.Push((_root, null));
 
-        public new Padding? Padding { get => base.Padding; set => base.Padding = value ?? default; }
+        public new Padding? Padding
+        {
+            get => base.Padding;
+            set => base.Padding = value ?? default;
+        }
 
         public Size? Spacing { get; set; }
         public Size? DefaultSpacing { get; set; }
@@ -434,37 +453,37 @@ namespace Eto.Forms
         public void AddSeparateRow(params Control[] controls)
         {
             var section = new Section();
-            section.Rows.Add(controls.Select(c => ((object)c, c == null ? true : (bool?)null, (bool?)null)).ToList());
+            section.Rows.Add(controls.Select(control => ((object)control, control == null ? true : (bool?)null, (bool?)null)).ToList());
             Put(section, null, null);
             Build();
         }
 
-        void Put(object item, bool? x, bool? y)
+        private void Put(object item, bool? xscale, bool? yscale)
         {
             var (section, row) = _open.Peek();
-            if (row != null) row.Add((item, x, y));
-            else section.Rows.Add(new List<(object, bool?, bool?)> { (item, x, y) });
+            if (row != null) row.Add((item, xscale, yscale));
+            else section.Rows.Add(new List<(object, bool?, bool?)> { (item, xscale, yscale) });
         }
 
-        void Close()
+        private void Close()
         {
             if (_open.Count > 1) _open.Pop();
             Build();
         }
 
-        void Build()
+        private void Build()
         {
             if (_open.Count == 1) Content = Table(_root);
         }
 
-        TableLayout Table(Section section)
+        private TableLayout Table(Section section)
         {
             var spacing = Spacing ?? DefaultSpacing ?? new Size(5, 5);
             var table = new TableLayout { Spacing = spacing };
             foreach (var row in section.Rows)
             {
-                var cells = row.Select(i => new TableCell(i.Item as Control ?? (i.Item is Section s ? Table(s) : null), i.X == true));
-                table.Rows.Add(new TableRow(cells.ToArray()) { ScaleHeight = row.Any(i => i.Y == true) });
+                var cells = row.Select(cell => new TableCell(cell.Item as Control ?? (cell.Item is Section nested ? Table(nested) : null), cell.XScale == true));
+                table.Rows.Add(new TableRow(cells.ToArray()) { ScaleHeight = row.Any(cell => cell.YScale == true) });
             }
             return table;
         }
@@ -474,7 +493,11 @@ namespace Eto.Forms
     {
         public TabPage() : base(new SWF.TabPage()) { }
 
-        public string Text { get => C.Text; set => C.Text = value; }
+        public string Text
+        {
+            get => Native.Text;
+            set => Native.Text = value;
+        }
     }
 
     public class TabControl : Container
@@ -485,7 +508,7 @@ namespace Eto.Forms
             Tabs.SelectedIndexChanged += (s, e) => SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        SWF.TabControl Tabs => (SWF.TabControl)C;
+        private SWF.TabControl Tabs => (SWF.TabControl)Native;
 
         public Collection<TabPage> Pages { get; }
 
@@ -499,17 +522,17 @@ namespace Eto.Forms
 
         internal override SD.Size Natural()
         {
-            var m = Pages.Select(p => p.Measure()).ToList();
+            var pageSizes = Pages.Select(page => page.Measure()).ToList();
             var inner = Inner;
-            return new SD.Size(m.Select(s => s.Width).DefaultIfEmpty(0).Max() + C.Width - inner.Width,
-                m.Select(s => s.Height).DefaultIfEmpty(0).Max() + C.Height - inner.Height);
+            return new SD.Size(pageSizes.Select(size => size.Width).DefaultIfEmpty(0).Max() + Native.Width - inner.Width,
+                pageSizes.Select(size => size.Height).DefaultIfEmpty(0).Max() + Native.Height - inner.Height);
         }
 
         internal override void ArrangeChildren()
         {
             foreach (var page in Pages)
             {
-                page.C.Bounds = Inner;
+                page.Native.Bounds = Inner;
                 page.Arrange();
             }
         }
