@@ -351,7 +351,9 @@ namespace Eto.Forms
         internal override SD.Size Natural() => new SD.Size(80, LineHeight);
     }
 
-    /// <summary>A swatch button; a click opens the Windows Forms colour chooser (the alpha is kept).</summary>
+    /// <summary>A swatch button; a click opens the Windows Forms colour chooser, then, with AllowAlpha, a small window
+    /// for the alpha (0 to 255, starting from the current one); without AllowAlpha, or when that window is cancelled,
+    /// the alpha is kept.</summary>
     public class ColorPicker : Control
     {
         private Color _value = Colors.Black;
@@ -365,7 +367,8 @@ namespace Eto.Forms
                 if (dialog.ShowDialog(Native.FindForm()) == SWF.DialogResult.OK)
                 {
                     var chosen = dialog.Color;
-                    Value = new Color(chosen.R / 255f, chosen.G / 255f, chosen.B / 255f, _value.A);
+                    var alpha = AllowAlpha ? ChooseAlpha() : _value.A;
+                    Value = new Color(chosen.R / 255f, chosen.G / 255f, chosen.B / 255f, alpha);
                 }
             };
         }
@@ -387,6 +390,25 @@ namespace Eto.Forms
         public event EventHandler<EventArgs> ValueChanged;
 
         internal override SD.Size Natural() => new SD.Size(60, 24);
+
+        /// <summary>The alpha chosen (0 to 1); the current one when the window is cancelled.</summary>
+        private float ChooseAlpha()
+        {
+            var alphaBox = new SWF.NumericUpDown { Minimum = 0, Maximum = 255, Value = _value.ToSD().A, Location = new SD.Point(100, 12), Width = 80 };
+            var okButton = new SWF.Button { Text = "OK", DialogResult = SWF.DialogResult.OK, Location = new SD.Point(12, 48) };
+            var cancelButton = new SWF.Button { Text = "Cancel", DialogResult = SWF.DialogResult.Cancel, Location = new SD.Point(105, 48) };
+            using var form = new SWF.Form
+            {
+                Text = "Alpha", FormBorderStyle = SWF.FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false,
+                StartPosition = SWF.FormStartPosition.CenterParent, ClientSize = new SD.Size(195, 84), AcceptButton = okButton, CancelButton = cancelButton
+            };
+            form.Controls.Add(new SWF.Label { Text = "Alpha (0-255):", AutoSize = true, Location = new SD.Point(12, 15) });
+            form.Controls.Add(alphaBox);
+            form.Controls.Add(okButton);
+            form.Controls.Add(cancelButton);
+            if (form.ShowDialog(Native.FindForm()) != SWF.DialogResult.OK) return _value.A;
+            return (float)alphaBox.Value / 255f;
+        }
     }
 
     public class Drawable : Panel
