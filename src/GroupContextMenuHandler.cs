@@ -28,6 +28,9 @@ namespace PigMent
 
         private static bool _isEnabled = true;
 
+        // The menu of the last right-click, disposed when the next one is built
+        private static ContextMenuStrip _shownMenu;
+
         private static readonly bool _isMac =
             RuntimeInformation.IsOSPlatform(OSPlatform.OSX);
 
@@ -192,7 +195,8 @@ namespace PigMent
 
             try
             {
-                var contextMenu = new ContextMenuStrip();
+                DisposeShownMenu();
+                var contextMenu = _shownMenu = new ContextMenuStrip();
 
                 // Add default Grasshopper context menu items first
                 targetObject?.AppendMenuItems(contextMenu);
@@ -222,7 +226,8 @@ namespace PigMent
 
             try
             {
-                var contextMenu = new ContextMenuStrip();
+                DisposeShownMenu();
+                var contextMenu = _shownMenu = new ContextMenuStrip();
 
                 // Add default Grasshopper context menu items first
                 targetObject?.AppendMenuItems(contextMenu);
@@ -235,6 +240,18 @@ namespace PigMent
             {
                 // Fallback: if custom menu fails, don't show any menu to avoid interference
             }
+        }
+
+        /// <summary>
+        /// Disposes the menu of the last right-click, with the icons of its PigMent items.
+        /// </summary>
+        private static void DisposeShownMenu()
+        {
+            if (_shownMenu == null) return;
+
+            foreach (var pigmentMenu in _shownMenu.Items.OfType<ToolStripMenuItem>().Where(i => i.Text.StartsWith("PigMent")).ToList())
+                Helpers.DisposeItems(pigmentMenu.DropDownItems);
+            _shownMenu.Dispose();
         }
 
         /// <summary>
@@ -510,6 +527,18 @@ namespace PigMent
 
     public static class Helpers
     {
+        /// <summary>
+        /// Disposes the items of a menu and the icons drawn for them.
+        /// </summary>
+        public static void DisposeItems(ToolStripItemCollection items)
+        {
+            foreach (var item in items.Cast<ToolStripItem>().ToList())
+            {
+                item.Image?.Dispose();
+                item.Dispose();
+            }
+        }
+
         public static Image CreateColorIcon(Color color, int width = 16, int height = 16)
         {
             var bmp = new Bitmap(width, height);

@@ -71,7 +71,10 @@ namespace PigMent
             {
                 using (Stream stream = typeof(PigMentInfo).Assembly.GetManifestResourceStream("PigMents_Icon.png"))
                 {
-                    return stream != null ? new Bitmap(stream) : null;
+                    if (stream == null) return null;
+                    // A copy, as a bitmap read from a stream needs the stream while it lives
+                    using (var image = new Bitmap(stream))
+                        return new Bitmap(image);
                 }
             }
         }
@@ -123,6 +126,7 @@ namespace PigMent
             {
                 // Cleanup in reverse order
                 AutoColorSystem.Cleanup();
+                ShortCutHandler.Cleanup();
                 GroupContextMenuHandler.Cleanup();
                 MenuIntegration.Cleanup();
             }

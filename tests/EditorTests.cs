@@ -84,7 +84,7 @@ namespace PigMent.Tests
         [Fact]
         public void ContextMenuToggle_TurnsTheRightClickMenusOffAndOn()
         {
-            var toggle = PigMentMenu("Enable Pigment Context Menu");
+            var toggle = PigMentMenu("Disable Pigment Context Menu");
             var group = Group("IN Inputs");
             try
             {
@@ -247,6 +247,8 @@ namespace PigMent.Tests
             Ui.Color("DefaultColorLib", "Plum", 142, 69, 133);
             var picker = Object<GH_Component>();
             var bounds = picker.Attributes.Bounds;
+            var button = Rectangle.Round(new RectangleF(bounds.X + 8, bounds.Bottom - 17, 4, 4));
+            Assert.Equal(Color.LightGray.ToArgb(), Ui.Pixel(_editor.Canvas, button).ToArgb());
 
             Click(new PointF(bounds.X + bounds.Width / 2, bounds.Bottom - 10), MouseButtons.Left);
             var menu = Ui.ShownMenu();
@@ -254,6 +256,7 @@ namespace PigMent.Tests
             menu.Close();
             Ui.Item(menu.Items, "Plum").PerformClick();
 
+            picker.ExpireSolution(true);
             Assert.Equal(Color.FromArgb(142, 69, 133), picker.Params.Output[0].VolatileData.Single());
             Assert.Equal("Plum", picker.Params.Output[1].VolatileData.Single());
         }

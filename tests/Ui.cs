@@ -90,6 +90,14 @@ namespace PigMent.Tests
 
         public static Button Button(Eto.Forms.Control root, string text) => Button(Win(root), text);
 
+        /// <summary>The colour a control paints at the middle of a rectangle of it.</summary>
+        public static System.Drawing.Color Pixel(Control control, System.Drawing.Rectangle at)
+        {
+            using var bitmap = new System.Drawing.Bitmap(control.Width, control.Height);
+            control.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, control.Width, control.Height));
+            return bitmap.GetPixel(at.X + at.Width / 2, at.Y + at.Height / 2);
+        }
+
         /// <summary>The context menu that is showing now.</summary>
         public static ContextMenuStrip ShownMenu()
         {

@@ -46,10 +46,9 @@ namespace PigMent
             var groups = doc.Objects.OfType<GH_Group>().ToArray();
             if (!groups.Any()) return;
 
-            groups[0].Attributes.DocObject.RecordUndoEvent("Auto Color");
-
             foreach (var group in groups)
             {
+                group.Attributes.DocObject.RecordUndoEvent("Auto Color");
                 ApplyAutoColorToGroup(group, false);
             }
 

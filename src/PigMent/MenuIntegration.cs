@@ -79,7 +79,7 @@ namespace PigMent
         private static void AddPigMentMenu(MenuStrip menuStrip)
         {
             // Check if menu already exists
-            foreach (ToolStripMenuItem item in menuStrip.Items)
+            foreach (ToolStripItem item in menuStrip.Items)
             {
                 if (item.Text == "PigMent")
                     return;
@@ -97,7 +97,9 @@ namespace PigMent
             pigmentMenu.DropDownItems.Add(new ToolStripSeparator());
 
             // Group Context Menu Toggle
-            _contextMenuToggleItem = new ToolStripMenuItem("Enable Pigment Context Menu");
+            _contextMenuToggleItem = new ToolStripMenuItem(GroupContextMenuHandler.Enabled
+                ? "Disable Pigment Context Menu"
+                : "Enable Pigment Context Menu");
             _contextMenuToggleItem.CheckOnClick = true;
             _contextMenuToggleItem.Checked = GroupContextMenuHandler.Enabled;
             _contextMenuToggleItem.Click += ToggleGroupContextMenu;
@@ -161,7 +163,7 @@ namespace PigMent
         {
             try
             {
-                var dialog = new PigmentManagerDialog();
+                using var dialog = new PigmentManagerDialog();
                 dialog.ShowModal();
             }
             catch (Exception ex)
@@ -202,6 +204,7 @@ namespace PigMent
 
             try
             {
+                Helpers.DisposeItems(namedColorsMenu.DropDownItems);
                 namedColorsMenu.DropDownItems.Clear();
 
                 var allColors = ColorStore.Instance.GetAllColors();
@@ -259,10 +262,11 @@ namespace PigMent
                 return;
             }
 
-            selectedGroups[0].Attributes.DocObject.RecordUndoEvent("Applying color to selected groups");
-
             foreach (var group in selectedGroups)
+            {
+                group.Attributes.DocObject.RecordUndoEvent("Applying color to selected groups");
                 group.Colour = color;
+            }
             Instances.ActiveCanvas?.Refresh();
         }
     }

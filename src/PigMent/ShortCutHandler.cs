@@ -27,6 +27,15 @@ namespace PigMent
             _isHooked = true;
         }
 
+        public static void Cleanup()
+        {
+            if (!_isHooked)
+                return;
+
+            Instances.CanvasCreated -= OnCanvasCreated;
+            _isHooked = false;
+        }
+
         private static void OnCanvasCreated(GH_Canvas canvas)
         {
             if (canvas == null)

@@ -70,6 +70,8 @@ namespace Grasshopper.GUI.Canvas
     public class GH_Viewport
     {
         public PointF UnprojectPoint(PointF controlPoint) => controlPoint;
+
+        public PointF ProjectPoint(PointF canvasPoint) => canvasPoint;
     }
 
     /// <summary>Draws the document's objects plainly (groups behind, in their colour) and selects on left click

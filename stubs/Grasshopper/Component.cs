@@ -144,7 +144,7 @@ namespace Grasshopper.Kernel
 
 namespace Grasshopper.Kernel.Attributes
 {
-    /// <summary>A plain box with the nickname and the output nicknames (and a colour output's colour).</summary>
+    /// <summary>A plain box over the bounds with the nickname and the output nicknames (and a colour output's colour).</summary>
     public class GH_ComponentAttributes : GH_Attributes<IGH_Component>
     {
         private const int Row = 20;
@@ -162,8 +162,8 @@ namespace Grasshopper.Kernel.Attributes
         {
             if (channel != GH_CanvasChannel.Objects)
                 return;
-            graphics.FillRectangle(Brushes.Gainsboro, _box);
-            graphics.DrawRectangle(Pens.Black, Rectangle.Round(_box));
+            graphics.FillRectangle(Brushes.Gainsboro, Bounds);
+            graphics.DrawRectangle(Pens.Black, Rectangle.Round(Bounds));
             var centre = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
             graphics.DrawString(Owner.NickName, GH_FontServer.Standard, Brushes.Black, new RectangleF(_box.X, _box.Y, _box.Width - 30, _box.Height), centre);
             for (var i = 0; i < Owner.Params.Output.Count; i++)

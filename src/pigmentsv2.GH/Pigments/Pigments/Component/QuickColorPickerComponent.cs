@@ -24,6 +24,9 @@ namespace PigMent.Component
         protected override Bitmap Icon => null; // Use default icon
         public override Guid ComponentGuid => new Guid("c50dd00f-32f3-4668-a3b3-5c74d840204d");
 
+        /// <summary>The color picked from the menu; null until one is picked.</summary>
+        internal ColorData SelectedColor { get; set; }
+
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             // No inputs
@@ -37,9 +40,9 @@ namespace PigMent.Component
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // Default output - actual colors set via custom UI
-            DA.SetData(0, DrawingColor.Gray);
-            DA.SetData(1, "No color selected");
+            // The color picked via custom UI, else the default output
+            DA.SetData(0, SelectedColor?.ToDrawingColor() ?? DrawingColor.Gray);
+            DA.SetData(1, SelectedColor?.Name ?? "No color selected");
         }
 
         public override void CreateAttributes()
@@ -50,6 +53,9 @@ namespace PigMent.Component
 
     public class QuickColorPickerAttributes : GH_ComponentAttributes
     {
+        // The menu of the last click, disposed when the next one is built
+        private ContextMenuStrip _menu;
+
         public QuickColorPickerAttributes(IGH_Component owner) : base(owner) { }
 
         protected override void Layout()
@@ -70,8 +76,8 @@ namespace PigMent.Component
             // Call base rendering
             base.Render(canvas, graphics, channel);
             
-            // Only draw button in the wires channel
-            if (channel == GH_CanvasChannel.Wires)
+            // Only draw button in the objects channel, over the component drawn above
+            if (channel == GH_CanvasChannel.Objects)
             {
                 // Draw button below component
                 RectangleF buttonBounds = new RectangleF(
@@ -86,7 +92,7 @@ namespace PigMent.Component
                 graphics.DrawRectangle(Pens.Black, Rectangle.Round(buttonBounds));
                 
                 // Draw button text
-                StringFormat format = new StringFormat
+                using StringFormat format = new StringFormat
                 {
                     Alignment = StringAlignment.Center,
                     LineAlignment = StringAlignment.Center
@@ -124,7 +130,12 @@ namespace PigMent.Component
 
         private void ShowColorMenu(PointF location)
         {
-            ContextMenuStrip menu = new ContextMenuStrip();
+            if (_menu != null)
+            {
+                Helpers.DisposeItems(_menu.Items);
+                _menu.Dispose();
+            }
+            ContextMenuStrip menu = _menu = new ContextMenuStrip();
             
             // Get colors and add to menu
             var colors = ColorStore.Instance.GetAllColors();
@@ -145,7 +156,8 @@ namespace PigMent.Component
                     Bitmap swatch = new Bitmap(16, 16);
                     using (Graphics g = Graphics.FromImage(swatch))
                     {
-                        g.FillRectangle(new SolidBrush(displayColor), 0, 0, 16, 16);
+                        using (SolidBrush brush = new SolidBrush(displayColor))
+                            g.FillRectangle(brush, 0, 0, 16, 16);
                         g.DrawRectangle(Pens.Black, 0, 0, 15, 15);
                     }
                     
@@ -165,7 +177,7 @@ namespace PigMent.Component
             GH_Canvas canvas = GrasshopperInstances.ActiveCanvas;
             if (canvas != null)
             {
-                Point screenPoint = canvas.PointToScreen(Point.Round(location));
+                Point screenPoint = canvas.PointToScreen(Point.Round(canvas.Viewport.ProjectPoint(location)));
                 menu.Show(screenPoint);
             }
         }
@@ -177,6 +189,7 @@ namespace PigMent.Component
             if (comp == null) return;
             
             // Prepare component to update outputs
+            comp.SelectedColor = colorData;
             comp.Phase = GH_SolutionPhase.Blank;
             comp.ClearData();
             
