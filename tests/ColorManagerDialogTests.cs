@@ -46,6 +46,8 @@ namespace PigMent.Tests
                 Ui.Run(Ui.All<Button>(colors).First(b => b.Text == "").PerformClick, Ui.Rgb(0, 128, 128));
                 Ui.All<TextBox>(colors).Single().Text = "Teal";
                 Ui.Button(colors, "Save Color").PerformClick();
+                var grid = Ui.All<DataGridView>(colors).Single();
+                Assert.Equal(System.Drawing.Color.FromArgb(0, 128, 128).ToArgb(), Ui.Pixel(grid, grid.GetCellDisplayRectangle(0, 0, false)).ToArgb());
 
                 var rules = Page(form, "Auto Color Rules");
                 Ui.All<TextBox>(rules).Single().Text = "IN";

@@ -57,6 +57,15 @@ namespace PigMent.Tests
         }
 
         [Fact]
+        public void ColorGrid_PaintsEachSwatchInItsOwnRow()
+        {
+            Ui.Color("DefaultColorLib", "Blue", 0, 0, 255);
+            Ui.Color("DefaultColorLib", "Red", 255, 0, 0);
+            Open();
+            Assert.Equal(Color.Red.ToArgb(), Ui.Pixel(ColorGrid, ColorGrid.GetCellDisplayRectangle(0, 1, false)).ToArgb());
+        }
+
+        [Fact]
         public void SaveColor_WarnsOnAnEmptyName_AndAsksBeforeOverriding()
         {
             Ui.Color("DefaultColorLib", "Red", 255, 0, 0);

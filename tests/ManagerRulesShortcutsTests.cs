@@ -116,7 +116,7 @@ namespace PigMent.Tests
         }
 
         [Fact]
-        public void RulesExportImport_RestoresTheRules_SkippingThoseWhoseColourIsMissing()
+        public void RulesExportImport_RestoresTheRules_AskingBeforeSkippingThoseWhoseColourIsMissing()
         {
             Ui.Color("DefaultColorLib", "Red", 255, 0, 0);
             Ui.Color("Mine", "Teal", 0, 128, 128);
@@ -129,7 +129,10 @@ namespace PigMent.Tests
             Rules.Remove("IN");
             Rules.AddOrUpdate("TMP", "Red", "DefaultColorLib", true);
 
-            Ui.Run(Ui.Button(tab, "Import Rules").PerformClick, Ui.File(file));
+            var boxes = Ui.Run(Ui.Button(tab, "Import Rules").PerformClick, Ui.File(file), Ui.Reply(DialogResult.No));
+            Assert.Equal("These colors were not found, so their rules will be skipped:\nX → Gone (Mine)\n\nDo you want to replace your rules with the others?", boxes.Last());
+            Assert.Equal(new[] { "OUT", "TMP", "X" }, Rules.GetAll().Select(r => r.Prefix).OrderBy(p => p));
+            Ui.Run(Ui.Button(tab, "Import Rules").PerformClick, Ui.File(file), Ui.Reply(DialogResult.Yes));
             Assert.Equal(new[] { "IN → Red (DefaultColorLib) [Enabled]", "OUT → Teal (Mine) [Disabled]" }, Pick.Lines(tab));
 
             File.WriteAllText(file, "{}");
@@ -203,7 +206,7 @@ namespace PigMent.Tests
         }
 
         [Fact]
-        public void ShortcutsExportImport_ReplacesTheAssignments_SkippingMissingColours()
+        public void ShortcutsExportImport_ReplacesTheAssignments_AskingBeforeSkippingMissingColours()
         {
             Ui.Color("Mine", "Teal", 0, 128, 128);
             Shortcuts.Set("F7", new ColorData { Name = "Teal" }, "Mine");
@@ -214,7 +217,10 @@ namespace PigMent.Tests
             Shortcuts.Remove("F7");
             Shortcuts.Set("F12", new ColorData { Name = "Teal" }, "Mine");
 
-            Ui.Run(Ui.Button(tab, "Import Shortcuts").PerformClick, Ui.File(file));
+            var boxes = Ui.Run(Ui.Button(tab, "Import Shortcuts").PerformClick, Ui.File(file), Ui.Reply(DialogResult.No));
+            Assert.Equal("These colors were not found, so their shortcuts will be skipped:\nF8 → Gone (Mine)\n\nDo you want to replace your shortcuts with the others?", boxes.Last());
+            Assert.Equal(new[] { "F12", "F8" }, Shortcuts.GetAll().Keys.OrderBy(k => k));
+            Ui.Run(Ui.Button(tab, "Import Shortcuts").PerformClick, Ui.File(file), Ui.Reply(DialogResult.Yes));
             Assert.Equal(new[] { "F7 → Teal (Mine)" }, Pick.Lines(tab));
             Assert.Equal(new[] { "F7" }, Shortcuts.GetAll().Keys);
         }

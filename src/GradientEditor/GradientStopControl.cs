@@ -155,10 +155,10 @@ public class GradientStopControl : Panel
         var rgba = _colorPicker.Value;
         Color = new ColorData
         {
-            R = (int)(byte)(rgba.R * 255),
-            G = (int)(byte)(rgba.G * 255),
-            B = (int)(byte)(rgba.B * 255),
-            A = (int)(byte)(rgba.A * 255)
+            R = (int)Math.Round(rgba.R * 255),
+            G = (int)Math.Round(rgba.G * 255),
+            B = (int)Math.Round(rgba.B * 255),
+            A = (int)Math.Round(rgba.A * 255)
         };
 
         ColorChanged?.Invoke(this, EventArgs.Empty);

@@ -52,7 +52,7 @@ namespace Eto.Forms
         internal void OnPaint(DrawableCellPaintEventArgs e) => Paint?.Invoke(this, e);
     }
 
-    /// <summary>Paint arguments of a drawable cell: the graphics start at the cell's corner, ClipRectangle is the cell.</summary>
+    /// <summary>Paint arguments of a drawable cell: the grid's graphics, clipped to the cell; ClipRectangle is the cell in the grid.</summary>
     public class DrawableCellPaintEventArgs : PaintEventArgs
     {
         internal DrawableCellPaintEventArgs(Graphics graphics, RectangleF clipRectangle, object item) : base(graphics, clipRectangle) => Item = item;
@@ -208,8 +208,7 @@ namespace Eto.Forms
             var bounds = e.CellBounds;
             var state = e.Graphics.Save();
             e.Graphics.IntersectClip(bounds);
-            e.Graphics.TranslateTransform(bounds.X, bounds.Y);
-            cell.OnPaint(new DrawableCellPaintEventArgs(new Graphics(e.Graphics), new RectangleF(0, 0, bounds.Width, bounds.Height), _grid.Rows[e.RowIndex].Tag));
+            cell.OnPaint(new DrawableCellPaintEventArgs(new Graphics(e.Graphics), new RectangleF(bounds.X, bounds.Y, bounds.Width, bounds.Height), _grid.Rows[e.RowIndex].Tag));
             e.Graphics.Restore(state);
             e.Handled = true;
         }

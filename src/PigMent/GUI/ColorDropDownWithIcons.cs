@@ -122,6 +122,10 @@ namespace PigMent.Ui
                 _button.Text = colorName;
                 _colorInner.BackgroundColor = color.ToEtoColor();
             }
+            else
+            {
+                ResetToDefault();
+            }
         }
 
         public void SetSelectedColor(string colorName, string libraryName)

@@ -237,10 +237,13 @@ namespace PigMent.Ui.Panels
                 var colorData = e.Item as ColorData;
                 var color = colorData != null ? colorData.ToEtoColor() : Eto.Drawing.Colors.White;
                 var bounds = e.ClipRectangle;
-                var swatch = new RectangleF(6f, 6f, bounds.Width - 12f, bounds.Height - 12f);
-                e.Graphics.FillRectangle(new SolidBrush(color), swatch);
-                e.Graphics.DrawRectangle(new Pen(Eto.Drawing.Colors.White, 1f), swatch);
-                e.Graphics.DrawRectangle(new Pen(Eto.Drawing.Colors.DarkGray, 1f), swatch);
+                var swatch = new RectangleF(bounds.X + 6f, bounds.Y + 6f, bounds.Width - 12f, bounds.Height - 12f);
+                using var brush = new SolidBrush(color);
+                using var lightPen = new Pen(Eto.Drawing.Colors.White, 1f);
+                using var darkPen = new Pen(Eto.Drawing.Colors.DarkGray, 1f);
+                e.Graphics.FillRectangle(brush, swatch);
+                e.Graphics.DrawRectangle(lightPen, swatch);
+                e.Graphics.DrawRectangle(darkPen, swatch);
             };
 
             // Color circle column

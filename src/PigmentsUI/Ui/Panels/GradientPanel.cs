@@ -300,6 +300,9 @@ namespace PigMent.Ui.Panels
             if (selected != null && selected != _currentLibraryForGradients)
             {
                 _currentLibraryForGradients = selected;
+                // A gradient selected in the other library is no longer the selection
+                _selectedGradientName = null;
+                _removeSelectedBtn.Enabled = false;
                 // Switch the GradientStore to the selected library
                 GradientStore.Instance.LoadGradientLibrary(_currentLibraryForGradients);
                 LoadGradientPresets();
@@ -429,7 +432,7 @@ namespace PigMent.Ui.Panels
                     }
                     else
                     {
-                        _currentLibraryForGradients = null;
+                        _currentLibraryForGradients = _libraryDropdown.SelectedKey;
                     }
                 }
                 catch (Exception ex)

@@ -283,6 +283,14 @@ namespace PigMent.Ui.Panels
 					if (data?.Rules == null)
 						throw new System.Exception("Invalid rule file format.");
 
+					// Ask before replacing the rules when some colors can't be found
+					var missing = data.Rules
+						.Where(r => !ColorStore.Instance.TryGetColorFromLibrary(r.Library, r.ColorName, out _))
+						.Select(r => $"{r.Prefix} → {r.ColorName} ({r.Library})").ToList();
+					if (missing.Any() && MessageBox.Show(this, $"These colors were not found, so their rules will be skipped:\n{string.Join("\n", missing)}\n\nDo you want to replace your rules with the others?",
+							"Colors Not Found", MessageBoxButtons.YesNo, MessageBoxType.Question) != DialogResult.Yes)
+						return;
+
 					// Clear existing rules
 					var existingRules = RuleStore.Instance.GetAll().ToList();
 					foreach (var rule in existingRules)

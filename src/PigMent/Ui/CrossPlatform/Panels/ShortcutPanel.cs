@@ -577,6 +577,14 @@ namespace PigMent.Ui.Panels
                         throw new Exception("Invalid shortcut file format.");
                     }
 
+                    // Ask before replacing the shortcuts when some colors can't be found
+                    var missing = importData.Shortcuts
+                        .Where(s => !ColorStore.Instance.TryGetColorFromLibrary(s.Library, s.ColorName, out _))
+                        .Select(s => $"{s.Shortcut} → {s.ColorName} ({s.Library})").ToList();
+                    if (missing.Any() && MessageBox.Show(this, $"These colors were not found, so their shortcuts will be skipped:\n{string.Join("\n", missing)}\n\nDo you want to replace your shortcuts with the others?",
+                            "Colors Not Found", MessageBoxButtons.YesNo, MessageBoxType.Question) != DialogResult.Yes)
+                        return;
+
                     // Clear existing shortcuts
                     foreach (var key in ShortcutStore.Instance.GetAll().Keys.ToList())
                     {

@@ -143,12 +143,15 @@ namespace PigMent
 
                 // Get the cell bounds with proper padding
                 var clipRect = e.ClipRectangle;
-                var swatchRect = new RectangleF(6, 6, clipRect.Width - 12, clipRect.Height - 12);
+                var swatchRect = new RectangleF(clipRect.X + 6, clipRect.Y + 6, clipRect.Width - 12, clipRect.Height - 12);
 
                 // Draw the color swatch with border
-                e.Graphics.FillRectangle(new SolidBrush(color), swatchRect);
-                e.Graphics.DrawRectangle(new Pen(Colors.White, 1), swatchRect); // Light border for dark colors
-                e.Graphics.DrawRectangle(new Pen(Colors.DarkGray, 1), swatchRect); // Dark border for light colors
+                using var brush = new SolidBrush(color);
+                using var lightPen = new Pen(Colors.White, 1);
+                using var darkPen = new Pen(Colors.DarkGray, 1);
+                e.Graphics.FillRectangle(brush, swatchRect);
+                e.Graphics.DrawRectangle(lightPen, swatchRect); // Light border for dark colors
+                e.Graphics.DrawRectangle(darkPen, swatchRect); // Dark border for light colors
             };
             _colorGrid.Columns.Add(new GridColumn
             {
