@@ -249,7 +249,7 @@ namespace PigMent
         {
             if (_shownMenu == null) return;
 
-            foreach (var pigmentMenu in _shownMenu.Items.OfType<ToolStripMenuItem>().Where(i => i.Text.StartsWith("PigMent")).ToList())
+            foreach (var pigmentMenu in _shownMenu.Items.OfType<ToolStripMenuItem>().Where(i => i.Text == "PigMent Colors" || i.Text == "PigMent Gradients").ToList())
                 Helpers.DisposeItems(pigmentMenu.DropDownItems);
             _shownMenu.Dispose();
         }
