@@ -9,7 +9,7 @@ using Xunit;
 namespace PigMent.Tests
 {
     /// <summary>
-    /// The rules the jobs rest on: rule matching, library deletion, import, gradients, settings.
+    /// The core's rules: rule matching, library deletion, import, gradients, settings.
     /// </summary>
     public class CoreTests
     {

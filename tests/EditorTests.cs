@@ -15,7 +15,7 @@ using Xunit;
 namespace PigMent.Tests
 {
     /// <summary>
-    /// The jobs that start in the editor: PigMent loaded into the stand-in Grasshopper, driven through its menu,
+    /// What starts in the editor: PigMent loaded into the stand-in Grasshopper, driven through its menu,
     /// canvas and document.
     /// </summary>
     public class EditorTests : IDisposable

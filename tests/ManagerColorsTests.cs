@@ -11,7 +11,7 @@ using Xunit;
 namespace PigMent.Tests
 {
     /// <summary>
-    /// The Manager's Colors tab (job 11): the panel in a window, driven through its buttons, boxes, drop down and grids.
+    /// The Manager's Colors tab: the panel in a window, driven through its buttons, boxes, drop down and grids.
     /// </summary>
     public class ManagerColorsTests : PanelTest
     {

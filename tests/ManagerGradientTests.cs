@@ -12,7 +12,7 @@ using Xunit;
 namespace PigMent.Tests
 {
     /// <summary>
-    /// The Manager's Gradient tab (job 12): the gradient editor, save, presets, libraries, import / export.
+    /// The Manager's Gradient tab: the gradient editor, save, presets, libraries, import / export.
     /// </summary>
     public class ManagerGradientTests : PanelTest
     {
