@@ -232,7 +232,7 @@ namespace PigMent
                 // Add default Grasshopper context menu items first
                 targetObject?.AppendMenuItems(contextMenu);
 
-                AddPigmentGradietItems(contextMenu, targetObject, applyColorAction, applyAutoColorAction);
+                AddPigmentGradientItems(contextMenu, targetObject, applyColorAction, applyAutoColorAction);
                 var screenPoint = canvas.PointToScreen(mouseLocation);
                 contextMenu.Show(screenPoint);
             }
@@ -281,7 +281,7 @@ namespace PigMent
             menu.Items.Add(pigmentMenu);
         }
 
-        private static void AddPigmentGradietItems<T>(ContextMenuStrip menu, T target,
+        private static void AddPigmentGradientItems<T>(ContextMenuStrip menu, T target,
            Action<T, ColorGradient> applyColorAction, Action<T> applyAutoColorAction) where T : class, IGH_DocumentObject
         {
             var pigmentMenu = new ToolStripMenuItem("PigMent Gradients");
@@ -411,16 +411,16 @@ namespace PigMent
             return item;
         }
 
-        private static ToolStripMenuItem CreateColorGradientMenuItem<T>(string name, ColorGradient color, T target,
+        private static ToolStripMenuItem CreateColorGradientMenuItem<T>(string name, ColorGradient gradient, T target,
             Action<T, ColorGradient> applyColorAction) where T : class, IGH_DocumentObject
         {
             var item = new ToolStripMenuItem(name)
             {
-                Image = Helpers.CreateGradientIcon(color, 128, 16),
+                Image = Helpers.CreateGradientIcon(gradient, 128, 16),
                 ImageScaling = ToolStripItemImageScaling.None
             };
 
-            item.Click += (s, e) => applyColorAction(target, color);
+            item.Click += (s, e) => applyColorAction(target, gradient);
             return item;
         }
 
@@ -433,8 +433,8 @@ namespace PigMent
 
             if (UserSettings.Instance.ZeroTransparencyForPanels)
             {
-                var zeroAlpha = Color.FromArgb(255, color.R, color.G, color.B);
-                panel.Properties.Colour = zeroAlpha;
+                var opaqueColor = Color.FromArgb(255, color.R, color.G, color.B);
+                panel.Properties.Colour = opaqueColor;
             }
             else
             {
@@ -481,8 +481,8 @@ namespace PigMent
 
             if (UserSettings.Instance.ZeroTransparencyForSwatches)
             {
-                var zeroAlpha = Color.FromArgb(255, color.R, color.G, color.B);
-                swatch.SwatchColour = zeroAlpha;
+                var opaqueColor = Color.FromArgb(255, color.R, color.G, color.B);
+                swatch.SwatchColour = opaqueColor;
             }
             else
             {

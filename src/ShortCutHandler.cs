@@ -41,16 +41,16 @@ namespace PigMent
             if (canvas == null)
                 return;
 
-            canvas.KeyUp += OnKeyDown;
+            canvas.KeyUp += OnKeyUp;
 
             canvas.Disposed += (s, e) =>
             {
                 if (s is GH_Canvas disposedCanvas)
-                    disposedCanvas.KeyUp -= OnKeyDown;
+                    disposedCanvas.KeyUp -= OnKeyUp;
             };
         }
 
-        private static void OnKeyDown(object? sender, KeyEventArgs e)
+        private static void OnKeyUp(object? sender, KeyEventArgs e)
         {
             if (!IsValidShortcut(e))
                 return;
