@@ -249,7 +249,7 @@ namespace PigMent
 
             exportButton.Click += ExportSettings;
             importButton.Click += ImportSettings;
-            showConfigButton.Click += ShowConfigFile;
+            showConfigButton.Click += ShowConfigFolder;
 
             return new StackLayout
             {
@@ -457,13 +457,13 @@ namespace PigMent
             }
         }
 
-        private void ShowConfigFile(object sender, EventArgs e)
+        private void ShowConfigFolder(object sender, EventArgs e)
         {
-            var configFile = ColorPresetStore.GetConfigFilePath();
+            var configFolder = ColorPresetStore.GetConfigFolderPath();
 
-            if (!Directory.Exists(configFile))
+            if (!Directory.Exists(configFolder))
             {
-                MessageBox.Show(this, $"Config folder not found at:\n{configFile}", "Folder Not Found", MessageBoxType.Warning);
+                MessageBox.Show(this, $"Config folder not found at:\n{configFolder}", "Folder Not Found", MessageBoxType.Warning);
                 return;
             }
 
@@ -472,7 +472,7 @@ namespace PigMent
                 var psi = new ProcessStartInfo
                 {
                     FileName = RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? "open" : "explorer.exe", // macOS uses "open", Windows uses "explorer.exe"
-                    Arguments = $"\"{configFile}\"",
+                    Arguments = $"\"{configFolder}\"",
                     UseShellExecute = true
                 };
                 Process.Start(psi);

@@ -98,7 +98,7 @@ namespace PigMent
         /// <summary>
         /// The folder that holds PigMent's settings and libraries.
         /// </summary>
-        public static string GetConfigFilePath() => PigmentPaths.GetOrCreateApplicationDataPath();
+        public static string GetConfigFolderPath() => PigmentPaths.GetOrCreateApplicationDataPath();
 
         /// <summary>
         /// Writes the color libraries, rules and shortcuts to one JSON file.

@@ -129,11 +129,11 @@ public class ImportExportPanel : StackLayout
         Items.Add(new StackLayoutItem(chkShortcutsEnabled));
 
         var configButton = new Button { Text = "Show Config Folder" };
-        configButton.Click += ShowConfigFile;
+        configButton.Click += ShowConfigFolder;
         Items.Add(new StackLayoutItem(configButton));
     }
 
-    private void ShowConfigFile(object sender, EventArgs e)
+    private void ShowConfigFolder(object sender, EventArgs e)
     {
         // Get the application data path
         string configFolder = PigmentPaths.GetOrCreateApplicationDataPath();
