@@ -28,7 +28,7 @@ namespace PigMent
         {
             if (_isInitialized) return;
 
-            DocumentServer.DocumentAdded += new GH_DocumentServer.DocumentAddedEventHandler(OnDocumentAdded);
+            DocumentServer.DocumentAdded += OnDocumentAdded;
 
             for (var i = 0; i < DocumentServer.DocumentCount; i++)
             {
@@ -48,7 +48,7 @@ namespace PigMent
 
             try
             {
-                DocumentServer.DocumentAdded -= new GH_DocumentServer.DocumentAddedEventHandler(OnDocumentAdded);
+                DocumentServer.DocumentAdded -= OnDocumentAdded;
 
                 for (var i = 0; i < DocumentServer.DocumentCount; i++)
                 {

@@ -17,12 +17,12 @@ namespace PigMent
         private static ColorManagerDialog _instance;
 
         private ListBox _autoRulesList;
-        private Control _colorDropDown;
+        private ColorDropDownWithIcons _colorDropDown;
         private GridView<ColorData> _colorGrid;
         private ColorPicker _colorPicker;
         private TextBox _nameBox;
         private TextBox _prefixBox;
-        private Control _shortcutColorDropDown;
+        private ColorDropDownWithIcons _shortcutColorDropDown;
         private DropDown _shortcutKeyDropDown;
         private ListBox _shortcutList;
         private readonly List<ContextMenu> _managedContextMenus = new List<ContextMenu>();
@@ -283,16 +283,10 @@ namespace PigMent
             _colorGrid.DataStore = colors;
 
             // Refresh the dropdown colors to match the grid
-            if (_colorDropDown is ColorDropDownWithIcons dropDown)
-            {
-                dropDown.RefreshFromCurrentLibrary();
-            }
+            _colorDropDown.RefreshFromCurrentLibrary();
 
             // Refresh the shortcut color dropdown as well
-            if (_shortcutColorDropDown is ColorDropDownWithIcons shortcutDropDown)
-            {
-                shortcutDropDown.RefreshFromCurrentLibrary();
-            }
+            _shortcutColorDropDown.RefreshFromCurrentLibrary();
         }
 
         private void LoadAutoRules()
@@ -361,7 +355,7 @@ namespace PigMent
         private void AddAutoRule(object sender, EventArgs e)
         {
             var prefix = _prefixBox.Text?.Trim();
-            var colorName = ((ColorDropDownWithIcons)_colorDropDown).SelectedColorName;
+            var colorName = _colorDropDown.SelectedColorName;
 
             if (string.IsNullOrEmpty(prefix))
             {
@@ -548,7 +542,7 @@ namespace PigMent
 
         private void AssignShortcut(object sender, EventArgs e)
         {
-            var colorName = ((ColorDropDownWithIcons)_shortcutColorDropDown).SelectedColorName;
+            var colorName = _shortcutColorDropDown.SelectedColorName;
             var selectedShortcutKey = (_shortcutKeyDropDown.SelectedValue as ListItem)?.Key;
 
             if (string.IsNullOrEmpty(colorName))

@@ -41,7 +41,7 @@ public class GradientStopControl : Panel
     public void SetSelected(bool selected)
     {
         _isSelected = selected;
-        BackgroundColor = selected ? Colors.LightBlue : ((Control)Parent).BackgroundColor;
+        BackgroundColor = selected ? Colors.LightBlue : Parent.BackgroundColor;
     }
 
     private void InitializeComponent()
@@ -121,7 +121,7 @@ public class GradientStopControl : Panel
         {
             if (!_isSelected)
             {
-                BackgroundColor = Parent != null ? ((Control)Parent).BackgroundColor : Colors.White;
+                BackgroundColor = Parent != null ? Parent.BackgroundColor : Colors.White;
             }
         };
     }

@@ -11,7 +11,7 @@ namespace PigMent.Ui.Panels
 	public class RulePanel : StackLayout
 	{
 		private readonly TextBox _prefixBox;
-		private readonly Control _colorDropDown;
+		private readonly ColorDropDownWithIcons _colorDropDown;
 		private readonly ListBox _rulesList;
 		private readonly DropDown _libraryDropdown;
 		private readonly CheckBox _enabledCheckbox;
@@ -182,11 +182,8 @@ namespace PigMent.Ui.Panels
 		{
 			try
 			{
-				if (_colorDropDown is ColorDropDownWithIcons icons)
-				{
-					ColorStore.Instance.LoadLibrary(lib);
-					icons.RefreshFromCurrentLibrary();
-				}
+				ColorStore.Instance.LoadLibrary(lib);
+				_colorDropDown.RefreshFromCurrentLibrary();
 			}
 			catch (System.Exception ex)
 			{
@@ -336,8 +333,7 @@ namespace PigMent.Ui.Panels
 		private void AddRule(object sender, EventArgs e)
 		{
 			string prefix = _prefixBox.Text?.Trim();
-			var icons = _colorDropDown as ColorDropDownWithIcons;
-			string colorName = icons?.SelectedColorName;
+			string colorName = _colorDropDown.SelectedColorName;
 
 			if (string.IsNullOrEmpty(prefix))
 			{

@@ -12,7 +12,7 @@ namespace PigMent.Ui.Panels
 {
     public class ShortcutPanel : StackLayout
     {
-        private readonly Control _colorDropDown;
+        private readonly ColorDropDownWithIcons _colorDropDown;
         private readonly DropDown _keyDropDown;
         private readonly DropDown _libraryDropdown;
         private readonly ListBox _assignmentList;
@@ -200,10 +200,7 @@ namespace PigMent.Ui.Panels
 
         private void RefreshColorDropdown()
         {
-            if (_colorDropDown is ColorDropDownWithIcons coloredDropdown)
-            {
-                coloredDropdown.RefreshFromLibrary(_currentLibraryForShortcuts);
-            }
+            _colorDropDown.RefreshFromLibrary(_currentLibraryForShortcuts);
         }
 
         public void LoadAssignments()
@@ -246,8 +243,7 @@ namespace PigMent.Ui.Panels
         {
             var selected = _keyDropDown.SelectedValue as ListItem;
             string key = selected?.Key;
-            var colorDropDown = _colorDropDown as ColorDropDownWithIcons;
-            string colorName = colorDropDown?.SelectedColorName ?? "";
+            string colorName = _colorDropDown.SelectedColorName ?? "";
 
             // Validate inputs
             if (string.IsNullOrEmpty(colorName))
