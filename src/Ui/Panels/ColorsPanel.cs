@@ -454,7 +454,7 @@ namespace PigMent.Ui.Panels
             var currentLibrary = ColorStore.Instance.ActiveLibraryName;
             var libraries = ColorStore.Instance.ListLibraries();
 
-            if (currentLibrary == "DefaultColorLib")
+            if (currentLibrary == ColorStore.DefaultLibraryName)
             {
                 MessageBox.Show(this, "The DefaultColorLib cannot be deleted.", "Cannot Delete", MessageBoxType.Warning);
                 return;

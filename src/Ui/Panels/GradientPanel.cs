@@ -400,7 +400,7 @@ namespace PigMent.Ui.Panels
             var selectedLibrary = _libraryDropdown.SelectedKey;
             if (selectedLibrary == null) return;
 
-            if (selectedLibrary == "DefaultGradientLib")
+            if (selectedLibrary == GradientStore.DefaultLibraryName)
             {
                 MessageBox.Show(this, "The default gradient library cannot be deleted.", "Delete Not Allowed", MessageBoxType.Warning);
                 return;
@@ -426,7 +426,7 @@ namespace PigMent.Ui.Panels
                     // If the deleted library was the default, update UserSettings
                     if (UserSettings.Instance.DefaultGradientLib == selectedLibrary)
                     {
-                        var fallback = _libraryDropdown.SelectedKey ?? "DefaultGradientLib";
+                        var fallback = _libraryDropdown.SelectedKey ?? GradientStore.DefaultLibraryName;
                         UserSettings.Instance.SetDefaultGradientLib(fallback);
                         _currentLibraryForGradients = fallback;
                     }
