@@ -571,16 +571,10 @@ namespace PigMent
                     {
                         if (gradient.Colors.Count > 2)
                         {
-                            var colors = new Color[gradient.Colors.Count];
-                            for (int i = 0; i < gradient.Colors.Count; i++)
-                            {
-                                colors[i] = Color.FromArgb(gradient.Colors[i].A, gradient.Colors[i].R, gradient.Colors[i].G, gradient.Colors[i].B);
-                            }
-
                             var blend = new ColorBlend(gradient.Colors.Count);
                             for (int i = 0; i < gradient.Colors.Count; i++)
                             {
-                                blend.Colors[i] = colors[i];
+                                blend.Colors[i] = Color.FromArgb(gradient.Colors[i].A, gradient.Colors[i].R, gradient.Colors[i].G, gradient.Colors[i].B);
                                 blend.Positions[i] = (float)gradient.GradientParams[i];
                             }
                             brush.InterpolationColors = blend;

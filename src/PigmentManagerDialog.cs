@@ -45,10 +45,9 @@ namespace PigMent
         private void SetDialogSize()
         {
             var screenSize = Screen.PrimaryScreen.WorkingArea.Size;
-            var width = 700f;
             var height = Math.Min(Math.Max(screenSize.Height * 0.8f,700), screenSize.Height);
 
-            ClientSize = new Size((int)width, (int)height);
+            ClientSize = new Size(700, (int)height);
             MinimumSize = new Size(600, 700);
         }
 
